@@ -1,0 +1,13 @@
+using Godot;
+
+namespace Thecablepost.assets.common
+{
+    /// <summary>
+    /// Identifies item kinds; names starting with Test appear to be test entries.
+    /// </summary>
+    public enum ItemType {
+        TestItem,
+        HealingPotion,
+        TestHelmet
+    }
+}

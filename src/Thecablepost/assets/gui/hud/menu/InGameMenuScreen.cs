@@ -1,0 +1,13 @@
+namespace Thecablepost.assets.gui.hud.menu;
+
+/// <summary>
+/// Screens of the in-game menu, apart from the start-screen enum.
+/// </summary>
+public enum InGameMenuScreen {
+    MainMenu,
+    Items,
+    Armour,
+    Weapons,
+    Mechanics,
+    Options,
+}
