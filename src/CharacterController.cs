@@ -29,6 +29,7 @@ public partial class CharacterController : CharacterBody2D
 	private float _pathingTimeout = 0.0f;
 	[Export] private float _pathingRadius = 0.0f;
 	[Export] private bool _pathingSnapOnArival = false;
+	private bool _pathingLookHorizontal = false;
 	[Export] public bool CanSwapTo = false;
 	[Export] public bool HasAnimations = true;
 	[Export] public bool HasStringSwapAnimations = false;
@@ -110,7 +111,7 @@ public partial class CharacterController : CharacterBody2D
 
 		if(Direction.Length() > 0)
 		{
-			FacingDirection = GetDirection(Direction);
+			FacingDirection = _pathingLookHorizontal ? (Direction.X < 0 ? Vector2.Left : Vector2.Right) : GetDirection(Direction);
 		}
 
 		AnimationController();
@@ -434,6 +435,20 @@ public partial class CharacterController : CharacterBody2D
 		}
 		InputMode = CharacterInputMode.Locked;
 		return false;
+	}
+
+	public Task<bool> PathfindTo(Node2D marker, int millisecondsBetweenNextPosition, int targetMinDistance)
+	{
+		return PathfindTo(marker, millisecondsBetweenNextPosition, targetMinDistance, false, false);
+	}
+
+	// With shouldLookHorizontal the walker faces left or right, toward the target's side, while it walks
+	public async Task<bool> PathfindTo(Node2D target, int timeout, float epsilon, bool forceWalk, bool shouldLookHorizontal)
+	{
+		_pathingLookHorizontal = shouldLookHorizontal;
+		bool reached = await PathfindTo(target, timeout, (int)epsilon, false, false);
+		_pathingLookHorizontal = false;
+		return reached;
 	}
 
 	public void LegacySetInputMode(string inputMode)

@@ -7,6 +7,7 @@ namespace Thecablepost.assets.common
     public enum Characters {
         NONE,
         ANTEN,
-        TERU
+        TERU,
+        Sarah
     }
 }

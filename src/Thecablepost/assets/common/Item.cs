@@ -6,7 +6,7 @@ namespace Thecablepost.assets.common;
 
 public static class ItemTypeUtils
 {
-    public static ItemDetails? GetItemDetails(ItemType? itemType)
+    public static ItemDetails? GetItemDetails(this ItemType? itemType)
     {
         // A null type means an empty slot and has no details; unmatched types get the placeholder
         // details.

@@ -10,14 +10,14 @@ public static class TheCablePostUtils
 	/// <summary>
 	/// Wait given miliseconds. If Debug_Skip is pressed, end the wait early.
 	/// </summary>
-	public async static Task Sleep(int mills) {
+	public async static Task Sleep(int millisecs) {
 		// Debug_Skip is checked once, when the wait starts; pressing it later does not shorten a
 		// wait already running.
 		if (Input.GetActionStrength("Debug_Skip") > 0.0f) {
 			await Task.Delay(1);
 		}
 		else {
-			await Task.Delay(mills);
+			await Task.Delay(millisecs);
 		}
 	}
 
@@ -36,10 +36,10 @@ public static class TheCablePostUtils
 		return Math.Abs(a.X - b.X) + Math.Abs(a.Y - b.Y);
 	}
 
-	public static async Task WaitFor(Func<bool> condition)
+	public static async Task WaitFor(Func<bool> func)
 	{
 		// Polls about every millisecond and never returns while the condition stays false.
-		while (!condition())
+		while (!func())
 		{
 			await Sleep(1);
 		}

@@ -1,6 +1,5 @@
 using Godot;
 using System;
-using Thecablepost.assets.common.game_state;
 
 namespace Thecablepost.assets.common.death;
 

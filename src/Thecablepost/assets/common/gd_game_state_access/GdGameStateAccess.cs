@@ -1,5 +1,4 @@
 using Godot;
-using Thecablepost.assets.common.game_state;
 
 namespace Thecablepost.assets.common.gd_game_state_access;
 

@@ -51,7 +51,7 @@ public class DialogueCsManager
     /// Image offsets add the animation's own offsets to the ones given by the caller.
     /// </summary>
     public async Task<int> RunDialogue(DialogueAnimation animation, string characterName, string message,
-        string optionALabel, string optionBLabel, int charDelay = 10, int delayBeforeButtons = 100, float imgOffsetX = 0, float imgOffsetY = 0) =>
+        string optionALabel, string optionBLabel = "", int charDelay = 10, int delayBeforeButtons = 100, float imgOffsetX = 0, float imgOffsetY = 0) =>
         await _dialogue.RunDialogue(animation.Frames, characterName, message, optionALabel, optionBLabel,
             animation.FrameDelay, charDelay, delayBeforeButtons, imgOffsetX + animation.AnimationOffsetX, imgOffsetY + animation.AnimationOffsetY);
 
