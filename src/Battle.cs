@@ -415,7 +415,8 @@ public partial class Battle : Node2D
 					}
 					await TheCablePostUtils.Sleep(800);
 				} else if(chosenFightOption == "MECHANISMS") {
-					// Do nothing
+					// Nothing to do yet, so the fight menu stays open
+					playerChoosingFightOption = true;
 				} else if(chosenFightOption == "ITEMS") {
 					playerChoosingItem = true;
 					chosenItemToUse = 0;

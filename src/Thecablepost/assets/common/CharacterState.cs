@@ -1,18 +1,19 @@
 using Godot;
 using System;
+using System.Text.Json.Serialization;
 
 namespace Thecablepost.assets.common;
 
 public class CharacterState
 {
-    public string Name = "Unknown character";
-    public string IconImgPath = string.Empty;
+    [JsonInclude] public string Name = "Unknown character";
+    [JsonInclude] public string IconImgPath = string.Empty;
     public Texture2D IconImg = null;
-    public bool InParty = false;
-    private int _health = 100;
-    private int _maxHealth = 100;
-    public int ArmourSlot = -1;
-    public int WeaponSlot = -1;
+    [JsonInclude] public bool InParty = false;
+    [JsonInclude] private int _health = 100;
+    [JsonInclude] private int _maxHealth = 100;
+    [JsonInclude] public int ArmourSlot = -1;
+    [JsonInclude] public int WeaponSlot = -1;
     
     public void AddHealth(int amount)
     {

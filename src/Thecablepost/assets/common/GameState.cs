@@ -2,6 +2,7 @@ using Godot;
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace Thecablepost.assets.common;
 
@@ -146,7 +147,7 @@ public class InventoryState
     /// Ten fixed slots; null means empty. Character ArmourSlot and WeaponSlot store indices into
     /// this array.
     /// </summary>
-    public ItemType?[] Slots = new ItemType?[10];
+    [JsonInclude] public ItemType?[] Slots = new ItemType?[10];
 }
 
 public static class InventoryUtils

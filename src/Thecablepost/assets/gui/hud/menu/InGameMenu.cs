@@ -298,11 +298,11 @@ namespace Thecablepost.assets.gui.hud.menu
                 _itemApplyToText.Visible = false;
                 _itemApplyToCharStatsText.Visible = false;
                 
-                // Every character except Sarah has a HUD card to reset. GetHudOfCharacter is not
-                // called for Sarah.
+                // Every character except NONE and Sarah has a HUD card to reset. GetHudOfCharacter
+                // is not called for them.
                 foreach (Characters c in Enum.GetValues(typeof(Characters)))
                 {
-                    if (c == Characters.Sarah)
+                    if (c == Characters.NONE || c == Characters.Sarah)
                     {
                         continue;
                     }
