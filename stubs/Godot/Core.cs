@@ -204,6 +204,7 @@ namespace Godot
 		public Node GetParent() => _parent;
 		public T GetParent<T>() where T : class => _parent as T;
 		public bool IsInsideTree() => _tree != null;
+		public bool IsQueuedForDeletion() => QueuedForDeletion;
 		public SceneTree GetTree() => _tree;
 		public Viewport GetViewport() => _tree?.Root;
 		public int GetChildCount(bool includeInternal = false) => _children.Count;

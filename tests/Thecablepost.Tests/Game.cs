@@ -135,6 +135,21 @@ public sealed class Game
 		return area;
 	}
 
+	/// <summary>The open dialogue box, if any.</summary>
+	public DialogueCs Dialogue() => Tree.Nodes().OfType<DialogueCs>().LastOrDefault(d => !d.IsQueuedForDeletion());
+
+	/// <summary>
+	/// Waits until the dialogue has typed out the message and waits for an answer, then presses the
+	/// keys that answer it.
+	/// </summary>
+	public void Answer(string message, params string[] keys)
+	{
+		Until(() => Dialogue() is DialogueCs d && d.GetNode<RichTextLabel>("Dialogue/Message").Text == message &&
+			(d.GetNode<RichTextLabel>("Dialogue/NextLabel").Visible || d.GetNode<TextureButton>("Dialogue/OptionButtonA").Visible),
+			10, "the line: " + message);
+		foreach (string key in keys.Length == 0 ? new[] { "Menu_Enter" } : keys) Press(key);
+	}
+
 	/// <summary>What the visible labels of the tree show, one per line.</summary>
 	public string Labels() => string.Join("\n", Tree.Nodes()
 		.Select(n => n is RichTextLabel r && r.IsVisibleInTree() ? r.GetParsedText() : n is Label l && l.IsVisibleInTree() ? l.Text : null)
