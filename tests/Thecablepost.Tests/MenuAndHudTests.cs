@@ -6,7 +6,7 @@ using Xunit;
 
 public class MenuAndHudTests
 {
-	private static CharacterHud Card(Node parent, string name, Characters character)
+	internal static CharacterHud Card(Node parent, string name, Characters character)
 	{
 		var card = new CharacterHud { Name = name };
 		card.Set("_healthBar", Game.Add<TextureProgressBar>(card, "HealthBar"));
