@@ -135,7 +135,7 @@ namespace Godot
 		public void AddImage(Texture2D image, int width = 0, int height = 0, Color? color = null) => _appended += "[img]";
 		public void Newline() => _appended += "\n";
 		public void ScrollToLine(int line) { }
-		public string GetParsedText() => System.Text.RegularExpressions.Regex.Replace(_text, @"\[[^\]]*\]", "") + _appended;
+		public string GetParsedText() => System.Text.RegularExpressions.Regex.Replace(_text, @"\[/?(center|color|b|i|u|img)[^\]]*\]", "") + _appended;
 	}
 
 	public class Camera2D : Node2D
