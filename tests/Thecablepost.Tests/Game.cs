@@ -26,6 +26,8 @@ public sealed class Game
 
 	public Game()
 	{
+		// Frames run on a pool thread here; the game's Task.Delay waits end on other pool threads.
+		ThreadPool.SetMinThreads(16, 16);
 		foreach (string action in Actions) Input.ActionRelease(action);
 		UserDir = Directory.CreateTempSubdirectory("thecablepost").FullName;
 		Environment.SetEnvironmentVariable("GODOT_USER_DATA_DIR", UserDir);
