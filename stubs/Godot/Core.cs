@@ -325,6 +325,7 @@ namespace Godot
 		/// <summary>Stand-in only: opens a scene as the current one at once.</summary>
 		public void OpenScene(PackedScene scene)
 		{
+			SynchronizationContext.SetSynchronizationContext(_context);
 			CurrentScene = scene.Instantiate();
 			Root.AddChild(CurrentScene);
 		}

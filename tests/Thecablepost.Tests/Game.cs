@@ -141,12 +141,12 @@ public sealed class Game
 	public DialogueCs Dialogue() => Tree.Nodes().OfType<DialogueCs>().LastOrDefault(d => !d.IsQueuedForDeletion());
 
 	/// <summary>
-	/// Waits until the dialogue has typed out the message and waits for an answer, then presses the
-	/// keys that answer it.
+	/// Waits until the dialogue has typed out the message (named by its start) and waits for an
+	/// answer, then presses the keys that answer it.
 	/// </summary>
 	public void Answer(string message, params string[] keys)
 	{
-		Until(() => Dialogue() is DialogueCs d && d.GetNode<RichTextLabel>("Dialogue/Message").Text == message &&
+		Until(() => Dialogue() is DialogueCs d && d.GetNode<RichTextLabel>("Dialogue/Message").Text.StartsWith(message) &&
 			(d.GetNode<RichTextLabel>("Dialogue/NextLabel").Visible || d.GetNode<TextureButton>("Dialogue/OptionButtonA").Visible),
 			10, "the line: " + message);
 		foreach (string key in keys.Length == 0 ? new[] { "Menu_Enter" } : keys) Press(key);
