@@ -91,19 +91,20 @@ namespace Godot
 			throw new InvalidOperationException($"{type.Name} has no member {name}");
 		}
 
+		private MemberInfo FieldOrProperty(string name) => FindMember<MemberInfo>(GetType(), name,
+			t => (MemberInfo)t.GetField(name, AnyInstance) ?? t.GetProperty(name, AnyInstance));
+
 		/// <summary>Sets the C# field or property of that name, searching from the most derived class.</summary>
 		public void Set(StringName property, Variant value)
 		{
-			MemberInfo member = FindMember<MemberInfo>(GetType(), property,
-				t => (MemberInfo)t.GetField(property, AnyInstance) ?? t.GetProperty(property, AnyInstance));
+			MemberInfo member = FieldOrProperty(property);
 			if (member is FieldInfo f) f.SetValue(this, ConvertTo(value.Obj, f.FieldType));
 			else if (member is PropertyInfo p) p.SetValue(this, ConvertTo(value.Obj, p.PropertyType));
 		}
 
 		public Variant Get(StringName property)
 		{
-			MemberInfo member = FindMember<MemberInfo>(GetType(), property,
-				t => (MemberInfo)t.GetField(property, AnyInstance) ?? t.GetProperty(property, AnyInstance));
+			MemberInfo member = FieldOrProperty(property);
 			return Variant.From(member is FieldInfo f ? f.GetValue(this) : ((PropertyInfo)member).GetValue(this));
 		}
 
@@ -349,9 +350,11 @@ namespace Godot
 			{
 				if (node.IsInsideTree() && node.CanProcess(Paused)) node._PhysicsProcess(delta);
 			}
-			foreach (Area2D area in Nodes().OfType<Area2D>().ToList())
+			nodes = Nodes();
+			List<PhysicsBody2D> bodies = nodes.OfType<PhysicsBody2D>().ToList();
+			foreach (Area2D area in nodes.OfType<Area2D>())
 			{
-				if (area.IsInsideTree() && area.CanProcess(Paused)) area.UpdateOverlaps(Nodes().OfType<PhysicsBody2D>());
+				if (area.IsInsideTree() && area.CanProcess(Paused)) area.UpdateOverlaps(bodies);
 			}
 			foreach (Node node in Nodes())
 			{

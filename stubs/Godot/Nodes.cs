@@ -222,7 +222,7 @@ namespace Godot
 		/// <summary>Raises BodyEntered for each body whose shape starts to overlap this area's.</summary>
 		internal void UpdateOverlaps(IEnumerable<PhysicsBody2D> bodies)
 		{
-			foreach (PhysicsBody2D body in bodies.ToList())
+			foreach (PhysicsBody2D body in bodies)
 			{
 				bool now = body.IsInsideTree() && IsInsideTree() && Overlaps(body);
 				if (now && _inside.Add(body)) BodyEntered?.Invoke(body);

@@ -17,11 +17,7 @@ public static class Program
 	public static void Main()
 	{
 		Scenes.RegisterAll();
-		foreach (string bus in new[] { "Music", "SFX", "Dialog" })
-		{
-			AudioServer.AddBus();
-			AudioServer.SetBusName(AudioServer.BusCount - 1, bus);
-		}
+		AddBuses();
 
 		var lines = new BlockingCollection<string>();
 		new Thread(() =>
@@ -77,5 +73,16 @@ public static class Program
 			if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
 		}
 		Console.WriteLine(tree.QuitRequested ? "[quit]" : "[input ended]");
+	}
+
+	/// <summary>Adds the buses of default_bus_layout.tres that are not there yet.</summary>
+	public static void AddBuses()
+	{
+		foreach (string bus in new[] { "Music", "SFX", "Dialog" })
+		{
+			if (AudioServer.GetBusIndex(bus) != -1) continue;
+			AudioServer.AddBus();
+			AudioServer.SetBusName(AudioServer.BusCount - 1, bus);
+		}
 	}
 }

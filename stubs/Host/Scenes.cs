@@ -23,7 +23,8 @@ public static class Scenes
 
 	private static void Register(string path, Func<Node> build) => ResourceLoader.Register(path, new PackedScene(build));
 
-	private static T Add<T>(Node parent, string name) where T : Node, new()
+	/// <summary>Adds a new node of that name under the parent, as a scene file lists it.</summary>
+	public static T Add<T>(Node parent, string name) where T : Node, new()
 	{
 		var node = new T { Name = name };
 		parent.AddChild(node);

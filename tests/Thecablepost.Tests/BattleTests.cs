@@ -26,25 +26,25 @@ public class BattleTests
 			_battle.Set("myTeamCharacterHud", MenuAndHudTests.Card(_battle, "Hud", Characters.ANTEN));
 			foreach (string name in new[] { "FightButtonBg", "ExamineButtonBg", "RunAwayButtonBg", "FightUiBg" })
 			{
-				_battle.Set(name, Game.Add<AnimatedSprite2D>(_battle, name));
+				_battle.Set(name, Scenes.Add<AnimatedSprite2D>(_battle, name));
 			}
 			foreach (string name in new[] { "FightUiContainer", "AttackUiContainer", "ItemsUiContainer", "ExamineUiContainer" })
 			{
-				_battle.Set(name, Game.Add<CanvasGroup>(_battle, name));
+				_battle.Set(name, Scenes.Add<CanvasGroup>(_battle, name));
 			}
 			foreach (string name in new[] { "FightButtonTxt", "ExamineButtonTxt", "RunAwayButtonTxt", "FightUiAttackTxt", "FightUiDefendTxt",
 				"FightUiMechanismsTxt", "FightUiItemsTxt", "AttackEnemyTeamMember1", "AttackEnemyTeamMember2", "AttackEnemyTeamMember3",
 				"AttackEnemyTeamMember4", "ItemsLabel", "ExamineUiOption1", "ExamineUiOption2", "ExamineUiOption3", "ExamineUiOption4" })
 			{
-				_battle.Set(name, Game.Add<RichTextLabel>(_battle, name));
+				_battle.Set(name, Scenes.Add<RichTextLabel>(_battle, name));
 			}
 			var examine = new ExamineOption { Name = "Rubbish", Dialogue1 = "A pile of cables.", Dialogue2 = "Some still spark.", Dialogue3 = "" };
 			_battle.AddChild(examine);
 			_battle.Set("examineOption1", examine);
 			_battle.Set("CanFlee", canFlee);
-			_battle.Set("swapScene", Game.Add<SwapScene>(_battle, "SwapScene"));
+			_battle.Set("swapScene", Scenes.Add<SwapScene>(_battle, "SwapScene"));
 			_battle.Set("swapScenePath", FleeScene);
-			_battle.Set("_youWonScreen", Game.Add<Node2D>(_battle, "YouWon"));
+			_battle.Set("_youWonScreen", Scenes.Add<Node2D>(_battle, "YouWon"));
 			_battle.Set("_winScenePath", WinScene);
 			root.AddChild(_battle);
 			var exit = new Ob1_7_1ExitBattle { Name = "ExitBattle" };

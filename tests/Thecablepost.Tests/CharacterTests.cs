@@ -75,7 +75,7 @@ public class CharacterTests
 			anten = Game.Character(root, "Anten", Characters.ANTEN, 10, 0, CharacterInputMode.Player);
 			other = Game.Character(root, "Other", Characters.NONE, 0, 0);
 			hole = new Hole { Name = "Hole", Position = new Vector2(500, 0) };
-			Game.Add<CollisionShape2D>(hole, "CollisionShape2D").Shape = new CircleShape2D { Radius = 10 };
+			Scenes.Add<CollisionShape2D>(hole, "CollisionShape2D").Shape = new CircleShape2D { Radius = 10 };
 			root.AddChild(hole);
 		});
 		game.Frame();

@@ -56,7 +56,7 @@ public class DialogueTests
 		Assert.Equal(TheCablePostDialogueFrames.TeruNervous.Frames.ToHashSet(), seen);
 	}
 
-	private static CharacterController PlayerBeside(Node root, float x = 0)
+	internal static CharacterController PlayerBeside(Node root, float x = 0)
 	{
 		var anten = Game.Character(root, "Anten", Characters.ANTEN, x, 0, CharacterInputMode.Player);
 		anten.FacingDirection = Vector2.Right;
@@ -112,7 +112,7 @@ public class DialogueTests
 			PlayerBeside(root);
 			chest = Game.Area<BatteryChest>(root, "Chest", 20, 0, 32, 32);
 			chest.Set("_itemToGive", Variant.From(ItemType.HealingPotion));
-			chest.Set("_sprite", Game.Add<AnimatedSprite2D>(chest, "Sprite"));
+			chest.Set("_sprite", Scenes.Add<AnimatedSprite2D>(chest, "Sprite"));
 		});
 		Game.Hold("Debug_Skip");
 		game.Press("Game_Interact");
@@ -132,7 +132,7 @@ public class DialogueTests
 			PlayerBeside(root);
 			var chest = Game.Area<BatteryChest>(root, "Chest", 20, 0, 32, 32);
 			chest.Set("_itemToGive", Variant.From(ItemType.HealingPotion));
-			chest.Set("_sprite", Game.Add<AnimatedSprite2D>(chest, "Sprite"));
+			chest.Set("_sprite", Scenes.Add<AnimatedSprite2D>(chest, "Sprite"));
 		});
 		Game.Hold("Debug_Skip");
 		game.Press("Game_Interact");

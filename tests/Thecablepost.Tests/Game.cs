@@ -32,12 +32,7 @@ public sealed class Game
 		UserDir = Directory.CreateTempSubdirectory("thecablepost").FullName;
 		Environment.SetEnvironmentVariable("GODOT_USER_DATA_DIR", UserDir);
 		Scenes.RegisterAll();
-		foreach (string bus in new[] { "Music", "SFX", "Dialog" })
-		{
-			if (AudioServer.GetBusIndex(bus) != -1) continue;
-			AudioServer.AddBus();
-			AudioServer.SetBusName(AudioServer.BusCount - 1, bus);
-		}
+		Program.AddBuses();
 		GameState.Instance = new GameStateInstance();
 		AudioSettings.Load();
 		Tree = new SceneTree();
@@ -90,16 +85,9 @@ public sealed class Game
 	public static void Hold(string action) => Input.ActionPress(action);
 	public static void Release(string action) => Input.ActionRelease(action);
 
-	public static T Add<T>(Node parent, string name) where T : Node, new()
-	{
-		var node = new T { Name = name };
-		parent.AddChild(node);
-		return node;
-	}
-
 	public static Marker2D Marker(Node parent, string name, float x, float y)
 	{
-		var marker = Add<Marker2D>(parent, name);
+		var marker = Scenes.Add<Marker2D>(parent, name);
 		marker.Position = new Vector2(x, y);
 		return marker;
 	}
@@ -118,12 +106,12 @@ public sealed class Game
 				frames.AddFrame(anim, new Texture2D());
 			}
 		}
-		var sprite = Add<AnimatedSprite2D>(controller, "AnimatedSprite2D");
+		var sprite = Scenes.Add<AnimatedSprite2D>(controller, "AnimatedSprite2D");
 		sprite.SpriteFrames = frames;
 		camera ??= new Camera2D();
 		camera.Name = "Camera2D";
 		controller.AddChild(camera);
-		Add<CollisionShape2D>(controller, "CollisionShape2D").Shape = new CircleShape2D { Radius = 8 };
+		Scenes.Add<CollisionShape2D>(controller, "CollisionShape2D").Shape = new CircleShape2D { Radius = 8 };
 		parent.AddChild(controller);
 		return controller;
 	}
@@ -132,7 +120,7 @@ public sealed class Game
 	public static T Area<T>(Node parent, string name, float x, float y, float width = 64, float height = 64) where T : Area2D, new()
 	{
 		var area = new T { Name = name, Position = new Vector2(x, y) };
-		Add<CollisionShape2D>(area, "CollisionShape2D").Shape = new RectangleShape2D { Size = new Vector2(width, height) };
+		Scenes.Add<CollisionShape2D>(area, "CollisionShape2D").Shape = new RectangleShape2D { Size = new Vector2(width, height) };
 		parent.AddChild(area);
 		return area;
 	}

@@ -22,10 +22,10 @@ public class HazardTests
 	private static readonly PackedScene Trash = new(() =>
 	{
 		var trash = new FallingTrash { Name = "Trash" };
-		var sprite = Game.Add<Sprite2D>(trash, "Trash");
+		var sprite = Scenes.Add<Sprite2D>(trash, "Trash");
 		sprite.Position = new Vector2(0, -799);
 		trash.Set("_trashSprite", sprite);
-		trash.Set("_shadowSprite", Game.Add<Sprite2D>(trash, "Shadow"));
+		trash.Set("_shadowSprite", Scenes.Add<Sprite2D>(trash, "Shadow"));
 		trash.Set("_smokePoofScene", new PackedScene(() => new Node2D { Name = "Poof" }));
 		return trash;
 	});
@@ -34,7 +34,7 @@ public class HazardTests
 	{
 		_game.Open(root =>
 		{
-			_tiles = Game.Add<TileMap>(root, "TileMap");
+			_tiles = Scenes.Add<TileMap>(root, "TileMap");
 			_teru = Game.Character(root, "Teru", Characters.TERU, 0, 0, CharacterInputMode.Player);
 			_anten = Game.Character(root, "Anten", Characters.ANTEN, 100, 0);
 			_spawner = new FallingTrashSpawner { Name = "Spawner" };
@@ -118,9 +118,9 @@ public class HazardTests
 		{
 			_anten = Game.Character(root, "Anten", Characters.ANTEN, 0, 0);
 			still = new TrashBagLandEffect { Name = "Still", Position = new Vector2(10, 10) };
-			still.Sprite = Game.Add<Sprite2D>(still, "Sprite");
+			still.Sprite = Scenes.Add<Sprite2D>(still, "Sprite");
 			moving = new TrashBagLandEffect { Name = "Moving", Anten = _anten };
-			moving.Sprite = Game.Add<Sprite2D>(moving, "Sprite");
+			moving.Sprite = Scenes.Add<Sprite2D>(moving, "Sprite");
 			root.AddChild(still);
 			root.AddChild(moving);
 		});
@@ -147,9 +147,9 @@ public class HazardTests
 			train.Set("_endY", 1000f);
 			train.Set("_toDamage", _anten);
 			train.Set("_toDamageHalf", _teru);
-			train.Set("_sfx", Game.Add<AudioStreamPlayer2D>(train, "Sfx"));
-			train.Set("_hitSfx", Game.Add<AudioStreamPlayer>(train, "HitSfx"));
-			for (int i = 1; i <= 3; i++) train.Set("_light" + i, Game.Add<Node2D>(train, "Light" + i));
+			train.Set("_sfx", Scenes.Add<AudioStreamPlayer2D>(train, "Sfx"));
+			train.Set("_hitSfx", Scenes.Add<AudioStreamPlayer>(train, "HitSfx"));
+			for (int i = 1; i <= 3; i++) train.Set("_light" + i, Scenes.Add<Node2D>(train, "Light" + i));
 			var area = Game.Area<Area2D>(train, "Area2D", 0, 0, 40, 40);
 			area.Connect("body_entered", new Callable(train, "OnArea2dBodyEntered"));
 			root.AddChild(train);
@@ -217,7 +217,7 @@ public class HazardTests
 		Pylon first = null;
 		_game.Open(root =>
 		{
-			sideways = Game.Add<Node2D>(root, "SidewaysTrain");
+			sideways = Scenes.Add<Node2D>(root, "SidewaysTrain");
 			sideways.Position = new Vector2(0, 1000);
 			first = ResourceLoader.Load<PackedScene>(path).Instantiate<Pylon>();
 			first.Set("_sidewaysTrain", sideways);
@@ -246,9 +246,9 @@ public class HazardTests
 	public void ReviveTeruIfDeadRevivesOnlyAFallenTeru()
 	{
 		GameState.Instance.TeruState.SubtractHealth(100);
-		_game.Open(root => Game.Add<ReviveTeruIfDead>(root, "Revive"));
+		_game.Open(root => Scenes.Add<ReviveTeruIfDead>(root, "Revive"));
 		Assert.Equal(50, GameState.Instance.TeruState.GetHealth());
-		_game.Open(root => Game.Add<ReviveTeruIfDead>(root, "Revive"));
+		_game.Open(root => Scenes.Add<ReviveTeruIfDead>(root, "Revive"));
 		Assert.Equal(50, GameState.Instance.TeruState.GetHealth());
 	}
 
@@ -257,7 +257,7 @@ public class HazardTests
 	{
 		GameState.Instance.AntenState.SubtractHealth(60);
 		GameState.Instance.TeruState.SubtractHealth(100);
-		_game.Open(root => Game.Add<ResetHealth>(root, "ResetHealth"));
+		_game.Open(root => Scenes.Add<ResetHealth>(root, "ResetHealth"));
 		Assert.Equal(100, GameState.Instance.AntenState.GetHealth());
 		Assert.Equal(100, GameState.Instance.TeruState.GetHealth());
 	}
@@ -266,7 +266,7 @@ public class HazardTests
 	public void AutoDespawnFreesItsNodeAfterItsTime()
 	{
 		AutoDespawn node = null;
-		_game.Open(root => (node = Game.Add<AutoDespawn>(root, "Poof")).DespawnTime = 1);
+		_game.Open(root => (node = Scenes.Add<AutoDespawn>(root, "Poof")).DespawnTime = 1);
 		_game.Frame(59);
 		Assert.True(node.IsInsideTree());
 		_game.Frame(3);

@@ -4,11 +4,19 @@ using Xunit;
 
 public class MainMenuTests
 {
-	private static Game OpenMainMenu()
+	private static Game OpenMainMenu(Game game = null)
 	{
-		var game = new Game();
+		game ??= new Game();
 		game.Tree.OpenScene(GD.Load<PackedScene>(Scenes.MainMenu));
 		game.Frame();
+		return game;
+	}
+
+	/// <summary>The main menu past its title card.</summary>
+	private static Game OpenMenuList(Game game = null)
+	{
+		game = OpenMainMenu(game);
+		game.Press("Menu_Enter");
 		return game;
 	}
 
@@ -51,20 +59,6 @@ public class MainMenuTests
 		Assert.True(GameState.Instance.AntenState.InParty);
 		game.Until(() => game.Scene.SceneFilePath == "res://assets/areas/1_oubliette/1.1/Oubliette1.1.tscn");
 	}
-}
-
-public class MainMenuScreensTests
-{
-	private static Game OpenMainMenu(Game game = null)
-	{
-		game ??= new Game();
-		game.Tree.OpenScene(GD.Load<PackedScene>(Scenes.MainMenu));
-		game.Frame();
-		game.Press("Menu_Enter");
-		return game;
-	}
-
-	private static string Console(Game game) => game.Scene.GetNode<RichTextLabel>("ConsoleText").Text;
 
 	[Fact]
 	public void LoadGameListsTheSlotsAndStartsTheChosenOne()
@@ -75,11 +69,11 @@ public class MainMenuScreensTests
 		GameState.Instance.LastSavePointScenePath = "res://assets/areas/1_oubliette/1.4/Oubliette1.4.tscn";
 		GameState.Save(2);
 		GameState.Instance = new GameStateInstance();
-		OpenMainMenu(game);
+		OpenMenuList(game);
 		game.Press("Game_Backward");
 		game.Press("Menu_Enter");
-		Assert.Contains("> Slot 1 [Empty] <", Console(game));
-		Assert.Contains("Slot 2 [Oubliette]", Console(game));
+		Assert.Contains("> Slot 1 [Empty] <", Console(game).Text);
+		Assert.Contains("Slot 2 [Oubliette]", Console(game).Text);
 		game.Press("Game_Backward");
 		game.Press("Menu_Enter");
 		Assert.Equal(2, GameState.Instance.LoadedFromSlot);
@@ -92,35 +86,35 @@ public class MainMenuScreensTests
 	[Fact]
 	public void AudioOptionsChangeTheBusesAndAreSavedOnBack()
 	{
-		var game = OpenMainMenu();
+		var game = OpenMenuList();
 		game.Press("Game_Backward");
 		game.Press("Game_Backward");
 		game.Press("Menu_Enter");
 		game.Press("Game_Right");
-		Assert.Contains("Master   [==========] 100%", Console(game));
+		Assert.Contains("Master   [==========] 100%", Console(game).Text);
 		game.Press("Game_Left");
-		Assert.Contains("> Master   [========= ]  90% <", Console(game));
+		Assert.Contains("> Master   [========= ]  90% <", Console(game).Text);
 		Assert.Equal(Mathf.LinearToDb(0.9f), BusDb("Master"));
 		for (int i = 0; i < 3; i++) game.Press("Game_Backward");
 		for (int i = 0; i < 11; i++) game.Press("Game_Left");
-		Assert.Contains("Dialog   [          ]   0%", Console(game));
+		Assert.Contains("Dialog   [          ]   0%", Console(game).Text);
 		Assert.Equal(-80f, BusDb("Dialog"));
 		Assert.False(System.IO.File.Exists(System.IO.Path.Combine(game.UserDir, "audio_settings.json")));
 		game.Press("Game_Backward");
 		game.Press("Menu_Enter");
 		Assert.True(System.IO.File.Exists(System.IO.Path.Combine(game.UserDir, "audio_settings.json")));
-		Assert.Contains("> New Game <", Console(game));
+		Assert.Contains("> New Game <", Console(game).Text);
 
 		AudioServer.SetBusVolumeDb(AudioServer.GetBusIndex("Master"), 0);
 		AudioServer.SetBusVolumeDb(AudioServer.GetBusIndex("Dialog"), 0);
 		game.Tree.CurrentScene.QueueFree();
-		OpenMainMenu(game);
+		OpenMenuList(game);
 		Assert.Equal(Mathf.LinearToDb(0.9f), BusDb("Master"));
 		Assert.Equal(-80f, BusDb("Dialog"));
 		game.Press("Game_Backward");
 		game.Press("Game_Backward");
 		game.Press("Menu_Enter");
-		Assert.Contains("Master   [========= ]  90%", Console(game));
-		Assert.Contains("Dialog   [          ]   0%", Console(game));
+		Assert.Contains("Master   [========= ]  90%", Console(game).Text);
+		Assert.Contains("Dialog   [          ]   0%", Console(game).Text);
 	}
 }

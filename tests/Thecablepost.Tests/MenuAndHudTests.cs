@@ -9,11 +9,11 @@ public class MenuAndHudTests
 	internal static CharacterHud Card(Node parent, string name, Characters character)
 	{
 		var card = new CharacterHud { Name = name };
-		card.Set("_healthBar", Game.Add<TextureProgressBar>(card, "HealthBar"));
-		card.Set("_playerWindow", Game.Add<TextureRect>(card, "PlayerWindow"));
-		card.Set("_playerProfilePic", Game.Add<TextureRect>(card, "ProfilePic"));
-		card.Set("_playerWindowTitle", Game.Add<TextureRect>(card, "WindowTitle"));
-		card.Set("_charNameLabel", Game.Add<RichTextLabel>(card, "NameLabel"));
+		card.Set("_healthBar", Scenes.Add<TextureProgressBar>(card, "HealthBar"));
+		card.Set("_playerWindow", Scenes.Add<TextureRect>(card, "PlayerWindow"));
+		card.Set("_playerProfilePic", Scenes.Add<TextureRect>(card, "ProfilePic"));
+		card.Set("_playerWindowTitle", Scenes.Add<TextureRect>(card, "WindowTitle"));
+		card.Set("_charNameLabel", Scenes.Add<RichTextLabel>(card, "NameLabel"));
 		card.Set("_character", Variant.From(character));
 		card.Set("_profilePicHealthLevels", new GodotObject[] { new Texture2D(), new Texture2D(), new Texture2D() });
 		parent.AddChild(card);
@@ -24,22 +24,22 @@ public class MenuAndHudTests
 	private static (Hud, InGameMenu) BuildHud(Node root)
 	{
 		var hud = new Hud { Name = "Hud", ProcessMode = Node.ProcessModeEnum.Always };
-		var menuControl = Game.Add<Control>(hud, "Menu");
+		var menuControl = Scenes.Add<Control>(hud, "Menu");
 		hud.Set("_menu", menuControl);
 		hud.Set("AntenCard", Card(hud, "AntenCard", Characters.ANTEN));
 		hud.Set("TeruCard", Card(hud, "TeruCard", Characters.TERU));
 		var menu = new InGameMenu { Name = "InGameMenu" };
 		menu.Set("_hud", hud);
-		var content = Game.Add<Control>(menu, "Content");
+		var content = Scenes.Add<Control>(menu, "Content");
 		menu.Set("_menuContent", content);
-		menu.Set("_consoleText", Game.Add<RichTextLabel>(content, "ConsoleText"));
-		menu.Set("_scrollableWindowBg", Game.Add<Sprite2D>(content, "ScrollBg"));
-		menu.Set("_scrollableWindowText", Game.Add<RichTextLabel>(content, "ScrollText"));
-		menu.Set("_itemDescriptionBg", Game.Add<Sprite2D>(content, "DescriptionBg"));
-		menu.Set("_itemDescriptionText", Game.Add<RichTextLabel>(content, "DescriptionText"));
-		menu.Set("_itemApplyToBg", Game.Add<Sprite2D>(content, "ApplyToBg"));
-		menu.Set("_itemApplyToText", Game.Add<RichTextLabel>(content, "ApplyToText"));
-		menu.Set("_itemApplyToCharStatsText", Game.Add<RichTextLabel>(content, "StatsText"));
+		menu.Set("_consoleText", Scenes.Add<RichTextLabel>(content, "ConsoleText"));
+		menu.Set("_scrollableWindowBg", Scenes.Add<Sprite2D>(content, "ScrollBg"));
+		menu.Set("_scrollableWindowText", Scenes.Add<RichTextLabel>(content, "ScrollText"));
+		menu.Set("_itemDescriptionBg", Scenes.Add<Sprite2D>(content, "DescriptionBg"));
+		menu.Set("_itemDescriptionText", Scenes.Add<RichTextLabel>(content, "DescriptionText"));
+		menu.Set("_itemApplyToBg", Scenes.Add<Sprite2D>(content, "ApplyToBg"));
+		menu.Set("_itemApplyToText", Scenes.Add<RichTextLabel>(content, "ApplyToText"));
+		menu.Set("_itemApplyToCharStatsText", Scenes.Add<RichTextLabel>(content, "StatsText"));
 		menuControl.AddChild(menu);
 		root.AddChild(hud);
 		return (hud, menu);

@@ -21,8 +21,8 @@ public class NameAndSaveTests
 		game.Open(root =>
 		{
 			screen = new NameInputScreen { Name = "NameInput" };
-			screen.Set("_selectionIndicator", Game.Add<RichTextLabel>(screen, "Indicator"));
-			screen.Set("_chibbi", Game.Add<Sprite2D>(screen, "Chibbi"));
+			screen.Set("_selectionIndicator", Scenes.Add<RichTextLabel>(screen, "Indicator"));
+			screen.Set("_chibbi", Scenes.Add<Sprite2D>(screen, "Chibbi"));
 			root.AddChild(screen);
 		});
 		game.Frame();

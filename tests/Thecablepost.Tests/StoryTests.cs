@@ -31,8 +31,7 @@ public class StoryTests
 		T interaction = null;
 		_game.Open(root =>
 		{
-			_anten = Game.Character(root, "Anten", Characters.ANTEN, 0, 0, CharacterInputMode.Player);
-			_anten.FacingDirection = Vector2.Right;
+			_anten = DialogueTests.PlayerBeside(root);
 			_teru = Game.Character(root, "Teru", Characters.TERU, 500, 500);
 			interaction = Game.Area<T>(root, typeof(T).Name, 20, 0, 32, 32);
 			interaction.Set("teru", _teru);
@@ -48,7 +47,7 @@ public class StoryTests
 		OpenInteraction<Wait>((root, wait) =>
 		{
 			_teru.Position = new Vector2(-320, 0);
-			barrier = Game.Add<CollisionShape2D>(root, "EntranceBarrier");
+			barrier = Scenes.Add<CollisionShape2D>(root, "EntranceBarrier");
 			wait.Set("teruRunToMarker", Game.Marker(root, "TeruRunTo", 0, 0));
 			wait.Set("entranceBarrier", barrier);
 		});
@@ -96,8 +95,8 @@ public class StoryTests
 		AnimatedSprite2D floor = null, run = null;
 		OpenInteraction<Leaving4>((root, leaving) =>
 		{
-			floor = Game.Add<AnimatedSprite2D>(root, "Floor");
-			run = Game.Add<AnimatedSprite2D>(root, "TeruRun");
+			floor = Scenes.Add<AnimatedSprite2D>(root, "Floor");
+			run = Scenes.Add<AnimatedSprite2D>(root, "TeruRun");
 			var swap = Game.Area<SwapScene>(root, "SwapScene", 5000, 5000, 10, 10);
 			swap.TargetScenePath = below;
 			leaving.Set("teruStartMarker", Game.Marker(root, "TeruStart", -150, 0));
@@ -139,7 +138,7 @@ public class StoryTests
 			onLoad.Set("_trashBagEffect", new PackedScene(() =>
 			{
 				var effect = new TrashBagLandEffect { Name = "TrashBag" };
-				effect.Sprite = Game.Add<Sprite2D>(effect, "Sprite");
+				effect.Sprite = Scenes.Add<Sprite2D>(effect, "Sprite");
 				return effect;
 			}));
 			root.AddChild(onLoad);
@@ -176,7 +175,9 @@ public class StoryTests
 	}
 
 	/// <summary>The gate, from the bottom of the map at Y 50 to the top at Y -500; Anten walks up at X 0, Teru at X 50.</summary>
-	private CharacterCamera OpenGate(string battle = "res://assets/areas/1_oubliette/1.7/Battle.tscn")
+	private const string BattleScene = "res://assets/areas/1_oubliette/1.7/Battle.tscn";
+
+	private CharacterCamera OpenGate()
 	{
 		var camera = new CharacterCamera();
 		_game.Open(root =>
@@ -195,7 +196,7 @@ public class StoryTests
 			})
 				gate.Set(name, Game.Marker(root, name, x, y));
 			var swap = Game.Area<SwapScene>(root, "SwapSceneBattle", 5000, 5000, 10, 10);
-			swap.TargetScenePath = battle;
+			swap.TargetScenePath = BattleScene;
 			gate.Set("swapSceneBattle", swap);
 			root.AddChild(gate);
 		});
@@ -225,7 +226,7 @@ public class StoryTests
 		_game.Answer("Eep!");
 		Assert.True(_anten.GlobalPosition.Y <= -200);
 		_game.Until(() => GameState.Instance.DoneBattle);
-		_game.Until(() => _game.Scene.SceneFilePath == "res://assets/areas/1_oubliette/1.7/Battle.tscn");
+		_game.Until(() => _game.Scene.SceneFilePath == BattleScene);
 	}
 
 	[Fact]
@@ -255,22 +256,22 @@ public class StoryTests
 			teru = Game.Character(root, "Teru", Characters.TERU, 1300, 1800);
 			anten = Game.Character(root, "Anten", Characters.ANTEN, 1300, 2200, CharacterInputMode.Player, new CharacterCamera());
 			hud = new Hud { Name = "Hud" };
-			hud.Set("_menu", Game.Add<Control>(hud, "Menu"));
+			hud.Set("_menu", Scenes.Add<Control>(hud, "Menu"));
 			hud.Set("AntenCard", MenuAndHudTests.Card(hud, "AntenCard", Characters.ANTEN));
 			hud.Set("TeruCard", MenuAndHudTests.Card(hud, "TeruCard", Characters.TERU));
 			root.AddChild(hud);
 			Train AddTrain(string name, float y, float speed)
 			{
 				var train = new Train { Name = name, Position = new Vector2(500, y), Speed = speed };
-				for (int i = 1; i <= 3; i++) train.Set("_light" + i, Game.Add<Node2D>(train, "Light" + i));
+				for (int i = 1; i <= 3; i++) train.Set("_light" + i, Scenes.Add<Node2D>(train, "Light" + i));
 				root.AddChild(train);
 				return train;
 			}
 			sideways = AddTrain("SidewaysTrain", 3000, 0);
 			train1 = AddTrain("Train1", 100, 300);
 			train2 = AddTrain("Train2", 200, -300);
-			stopSign = Game.Add<Node2D>(root, "StopSign");
-			barrier = Game.Add<StaticBody2D>(root, "StopSignBarrier");
+			stopSign = Scenes.Add<Node2D>(root, "StopSign");
+			barrier = Scenes.Add<StaticBody2D>(root, "StopSignBarrier");
 			barrier.Position = new Vector2(1300, 1700);
 			var chase = Game.Area<SidewaysTrain>(root, "SidewaysTrainTrigger", 1435, 2080, 32, 32);
 			chase.AutomaticTrigger = true;
@@ -284,8 +285,8 @@ public class StoryTests
 			chase.Set("_train1", train1);
 			chase.Set("_train2", train2);
 			chase.Set("_hud", hud);
-			chase.Set("_music", Game.Add<AudioStreamPlayer>(root, "Music"));
-			chase.Set("_trainChaseMusic", Game.Add<AudioStreamPlayer>(root, "ChaseMusic"));
+			chase.Set("_music", Scenes.Add<AudioStreamPlayer>(root, "Music"));
+			chase.Set("_trainChaseMusic", Scenes.Add<AudioStreamPlayer>(root, "ChaseMusic"));
 			chase.Set("_stopSign", stopSign);
 			chase.Set("_stopSignBarrier", barrier);
 		});

@@ -123,16 +123,16 @@ public class SwapTests
 			elevator.ElevatorId = id;
 			elevator.Set("_insideMarker", Game.Marker(root, "Inside" + id, 0, y - 20));
 			elevator.Set("_exitMarker", Game.Marker(root, "Exit" + id, 0, y + 60));
-			elevator.Set("_sprite", Game.Add<Sprite2D>(elevator, "Doors"));
+			elevator.Set("_sprite", Scenes.Add<Sprite2D>(elevator, "Doors"));
 			elevator.Set("_spriteTextures", doors);
 			return elevator;
 		}
 		ResourceLoader.Register(transition, new PackedScene(() =>
 		{
 			var ride = new ToCity { Name = "ToCity" };
-			ride.Set("_sprite", Game.Add<Sprite2D>(ride, "Car"));
-			ride.Set("_matrixLabel1", Game.Add<RichTextLabel>(ride, "Rain1"));
-			ride.Set("_matrixLabel2", Game.Add<RichTextLabel>(ride, "Rain2"));
+			ride.Set("_sprite", Scenes.Add<Sprite2D>(ride, "Car"));
+			ride.Set("_matrixLabel1", Scenes.Add<RichTextLabel>(ride, "Rain1"));
+			ride.Set("_matrixLabel2", Scenes.Add<RichTextLabel>(ride, "Rain2"));
 			return ride;
 		}));
 		CharacterController arriving = null;
