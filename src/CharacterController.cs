@@ -421,10 +421,12 @@ public partial class CharacterController : CharacterBody2D
 		{
 			await Task.Delay(timeStep);
 			// A cleared target means arrival in Pathfind mode, or a swap or other caller. Any of
-			// these returns true, while a timeout returns false.
+			// these returns true, while a timeout returns false. A walker that a swap has given
+			// another mode keeps it.
 			if(PathingTarget == null) // If Pathfinding changed without the timeout
 			{
-				InputMode = CharacterInputMode.Locked; // To finish the Direction reset and prevent it 
+				if(InputMode == CharacterInputMode.Pathfind || InputMode == CharacterInputMode.ContinuousPathfind)
+					InputMode = CharacterInputMode.Locked; // To finish the Direction reset and prevent it 
 				return true;
 			}
 			_pathingTimeout -= timeStep / 1000.0f;

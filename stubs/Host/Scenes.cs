@@ -44,6 +44,11 @@ public static class Scenes
 		var next = Add<RichTextLabel>(container, "NextLabel");
 		next.Text = "[Enter] Next";
 		dialogue.Set("_nextLabel", next);
+		dialogue.Set("dialogueBgTex", new Texture2D());
+		dialogue.Set("dialogueBgTexNoNameplate", new Texture2D());
+		var voice = Add<AudioStreamPlayer>(dialogue, "VoiceSfx");
+		voice.Bus = "Dialog";
+		dialogue.Set("_voiceSfx", voice);
 		return dialogue;
 	}
 

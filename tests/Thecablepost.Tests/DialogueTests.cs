@@ -19,6 +19,10 @@ public class DialogueTests
 		game.Answer("Hello there");
 		game.Until(() => next.IsCompleted);
 		Assert.Equal(1, next.Result);
+		Assert.True(game.Dialogue().GetNode<AudioStreamPlayer>("VoiceSfx").Playing);
+		var textBg = game.Dialogue().GetNode<TextureRect>("Dialogue/TextBg");
+		Texture2D withNameplate = textBg.Texture;
+		Assert.NotNull(withNameplate);
 		Assert.Equal("Teru", game.Dialogue().GetNode<RichTextLabel>("Dialogue/CharacterNameLabel").Text);
 
 		Task<int> second = dialogue.RunDialogue(TheCablePostDialogueFrames.TeruDefault, "Teru", "Pick one", "Hi", "Yo");
@@ -34,6 +38,8 @@ public class DialogueTests
 		Task<int> none = dialogue.RunDialogue(TheCablePostDialogueFrames.Empty, "", "Just words", "");
 		game.Until(() => none.IsCompleted);
 		Assert.Equal(0, none.Result);
+		Assert.NotNull(textBg.Texture);
+		Assert.NotSame(withNameplate, textBg.Texture);
 		dialogue.Close();
 		game.Frame();
 		Assert.Null(game.Dialogue());
@@ -123,14 +129,15 @@ public class DialogueTests
 	}
 
 	[Fact]
-	public void AChestSaysWhenTheInventoryIsFull()
+	public void AChestMetWithAFullInventoryCanBeTriedAgainOnce()
 	{
 		var game = new Game();
 		for (int i = 0; i < 10; i++) GameState.Instance.InventoryState.Slots[i] = ItemType.TestItem;
+		BatteryChest chest = null;
 		game.Open(root =>
 		{
 			PlayerBeside(root);
-			var chest = Game.Area<BatteryChest>(root, "Chest", 20, 0, 32, 32);
+			chest = Game.Area<BatteryChest>(root, "Chest", 20, 0, 32, 32);
 			chest.Set("_itemToGive", Variant.From(ItemType.HealingPotion));
 			chest.Set("_sprite", Scenes.Add<AnimatedSprite2D>(chest, "Sprite"));
 		});
@@ -138,7 +145,19 @@ public class DialogueTests
 		game.Press("Game_Interact");
 		game.Answer("You got: Imperfect cell");
 		game.Answer("But your inventory was full");
-		game.Until(() => game.Dialogue() == null);
+		game.Until(() => game.Dialogue() == null && chest.CanTrigger);
 		Assert.DoesNotContain((ItemType?)ItemType.HealingPotion, GameState.Instance.InventoryState.Slots);
+
+		GameState.Instance.InventoryState.Slots[5] = null;
+		game.Press("Game_Interact");
+		game.Answer("You got: Imperfect cell");
+		game.Until(() => game.Dialogue() == null && chest.CanTrigger);
+		Assert.Equal(ItemType.HealingPotion, GameState.Instance.InventoryState.Slots[5]);
+
+		GameState.Instance.InventoryState.Slots[6] = null;
+		game.Press("Game_Interact");
+		game.Answer("You have already opened this chest");
+		game.Until(() => game.Dialogue() == null && chest.CanTrigger);
+		Assert.Null(GameState.Instance.InventoryState.Slots[6]);
 	}
 }

@@ -11,7 +11,7 @@ using Xunit;
 
 public class HazardTests
 {
-	private const string Death = "res://assets/common/death/DeathScreen.tscn";
+	internal const string Death = "res://assets/common/death/DeathScreen.tscn";
 
 	private readonly Game _game = new();
 	private CharacterController _anten, _teru;

@@ -52,6 +52,7 @@ public class MenuAndHudTests
 	{
 		var game = new Game();
 		GameState.Instance.AntenState.InParty = true;
+		GameState.Instance.TeruState.InParty = true;
 		GameState.Instance.InventoryState.Slots[0] = ItemType.HealingPotion;
 		InGameMenu menu = null;
 		game.Open(root => (_, menu) = BuildHud(root));
@@ -69,7 +70,8 @@ public class MenuAndHudTests
 
 		game.Press("Menu_Enter");
 		Assert.Contains(" > Anten", Text(menu, "Content/ApplyToText"));
-		Assert.Contains("HP: 70", Text(menu, "Content/StatsText"));
+		Assert.StartsWith("HP: 70", Text(menu, "Content/StatsText"));
+		Assert.Contains("Luck: TODO\nHP: 100", Text(menu, "Content/StatsText"));
 
 		game.Press("Menu_Enter");
 		Assert.Equal(80, GameState.Instance.AntenState.GetHealth());

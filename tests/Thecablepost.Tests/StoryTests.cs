@@ -67,6 +67,16 @@ public class StoryTests
 		_game.Until(() => _teru.GlobalPosition.DistanceTo(_anten.GlobalPosition) <= 40, what: "Teru to follow");
 		_game.Press("Game_SwapCharacter");
 		Assert.Equal(CharacterInputMode.Player, _teru.InputMode);
+		float teruX = _teru.GlobalPosition.X;
+		Game.Hold("Game_Left");
+		_game.Frame(20);
+		Game.Release("Game_Left");
+		Assert.Equal(CharacterInputMode.Player, _teru.InputMode);
+		Assert.True(_teru.GlobalPosition.X < teruX - 20, "Teru at " + _teru.GlobalPosition);
+		_anten.CanSwapTo = true;
+		_game.Press("Game_SwapCharacter");
+		Assert.Equal(CharacterInputMode.Player, _anten.InputMode);
+		Assert.Equal(CharacterInputMode.Locked, _teru.InputMode);
 	}
 
 	[Fact]
@@ -243,23 +253,23 @@ public class StoryTests
 			what: "both to walk out");
 	}
 
-	[Fact]
-	public void TheSidewaysTrainChasesThemToTheStopSign()
+	private Hud _hud;
+	private Train _sideways, _train1, _train2;
+	private Node2D _stopSign;
+	private StaticBody2D _barrier;
+
+	/// <summary>The chase: Anten walks up at X 1300 from Y 2200 into the trigger, with the sideways train below.</summary>
+	private void OpenChase()
 	{
-		CharacterController anten = null, teru = null;
-		Hud hud = null;
-		Train sideways = null, train1 = null, train2 = null;
-		Node2D stopSign = null;
-		StaticBody2D barrier = null;
 		_game.Open(root =>
 		{
-			teru = Game.Character(root, "Teru", Characters.TERU, 1300, 1800);
-			anten = Game.Character(root, "Anten", Characters.ANTEN, 1300, 2200, CharacterInputMode.Player, new CharacterCamera());
-			hud = new Hud { Name = "Hud" };
-			hud.Set("_menu", Scenes.Add<Control>(hud, "Menu"));
-			hud.Set("AntenCard", MenuAndHudTests.Card(hud, "AntenCard", Characters.ANTEN));
-			hud.Set("TeruCard", MenuAndHudTests.Card(hud, "TeruCard", Characters.TERU));
-			root.AddChild(hud);
+			_teru = Game.Character(root, "Teru", Characters.TERU, 1300, 1800);
+			_anten = Game.Character(root, "Anten", Characters.ANTEN, 1300, 2200, CharacterInputMode.Player, new CharacterCamera());
+			_hud = new Hud { Name = "Hud" };
+			_hud.Set("_menu", Scenes.Add<Control>(_hud, "Menu"));
+			_hud.Set("AntenCard", MenuAndHudTests.Card(_hud, "AntenCard", Characters.ANTEN));
+			_hud.Set("TeruCard", MenuAndHudTests.Card(_hud, "TeruCard", Characters.TERU));
+			root.AddChild(_hud);
 			Train AddTrain(string name, float y, float speed)
 			{
 				var train = new Train { Name = name, Position = new Vector2(500, y), Speed = speed };
@@ -267,51 +277,70 @@ public class StoryTests
 				root.AddChild(train);
 				return train;
 			}
-			sideways = AddTrain("SidewaysTrain", 3000, 0);
-			train1 = AddTrain("Train1", 100, 300);
-			train2 = AddTrain("Train2", 200, -300);
-			stopSign = Scenes.Add<Node2D>(root, "StopSign");
-			barrier = Scenes.Add<StaticBody2D>(root, "StopSignBarrier");
-			barrier.Position = new Vector2(1300, 1700);
+			_sideways = AddTrain("SidewaysTrain", 3000, 0);
+			_train1 = AddTrain("Train1", 100, 300);
+			_train2 = AddTrain("Train2", 200, -300);
+			_stopSign = Scenes.Add<Node2D>(root, "StopSign");
+			_barrier = Scenes.Add<StaticBody2D>(root, "StopSignBarrier");
+			_barrier.Position = new Vector2(1300, 1700);
 			var chase = Game.Area<SidewaysTrain>(root, "SidewaysTrainTrigger", 1435, 2080, 32, 32);
 			chase.AutomaticTrigger = true;
-			chase.Set("_teru", teru);
-			chase.Set("_anten", anten);
+			chase.Set("_teru", _teru);
+			chase.Set("_anten", _anten);
 			chase.Set("_antenMarker1", Game.Marker(root, "AntenMarker1", 1385, 2080));
 			chase.Set("_teruMarker1", Game.Marker(root, "TeruMarker1", 1485, 2080));
 			chase.Set("_antenMarker2", Game.Marker(root, "AntenMarker2", 1385, 1780));
 			chase.Set("_teruMarker2", Game.Marker(root, "TeruMarker2", 1485, 1780));
-			chase.Set("_sidewaysTrain", sideways);
-			chase.Set("_train1", train1);
-			chase.Set("_train2", train2);
-			chase.Set("_hud", hud);
+			chase.Set("_sidewaysTrain", _sideways);
+			chase.Set("_train1", _train1);
+			chase.Set("_train2", _train2);
+			chase.Set("_hud", _hud);
 			chase.Set("_music", Scenes.Add<AudioStreamPlayer>(root, "Music"));
 			chase.Set("_trainChaseMusic", Scenes.Add<AudioStreamPlayer>(root, "ChaseMusic"));
-			chase.Set("_stopSign", stopSign);
-			chase.Set("_stopSignBarrier", barrier);
+			chase.Set("_stopSign", _stopSign);
+			chase.Set("_stopSignBarrier", _barrier);
 		});
-		_game.Until(() => anten.InputMode != CharacterInputMode.Player, what: "the trigger");
-		Assert.False(hud.Show);
-		Assert.Equal((Vector2.Zero, 0f, Vector2.Zero, 0f), (train1.GlobalPosition, train1.Speed, train2.GlobalPosition, train2.Speed));
-		_game.Answer("Phew!");
-		AssertArrived(anten, 1385, 2080, 2);
-		AssertArrived(teru, 1485, 2080, 2);
+		_game.Until(() => _anten.InputMode != CharacterInputMode.Player, what: "the trigger");
+	}
 
-		_game.Until(() => anten.InputMode == CharacterInputMode.Player, what: "the chase");
-		Assert.Equal(0, sideways.Speed);
-		Assert.Equal(1430, sideways.GlobalPosition.X);
-		Assert.InRange(sideways.GlobalPosition.Y, 2080, 2280);
-		Assert.False(sideways.GetNode<Node2D>("Light1").Visible);
+	[Fact]
+	public void TheSidewaysTrainChasesThemToTheStopSign()
+	{
+		OpenChase();
+		Assert.False(_hud.Show);
+		Assert.Equal((Vector2.Zero, 0f, Vector2.Zero, 0f), (_train1.GlobalPosition, _train1.Speed, _train2.GlobalPosition, _train2.Speed));
+		_game.Answer("Phew!");
+		AssertArrived(_anten, 1385, 2080, 2);
+		AssertArrived(_teru, 1485, 2080, 2);
+
+		_game.Until(() => _anten.InputMode == CharacterInputMode.Player, what: "the chase");
+		Assert.Equal(0, _sideways.Speed);
+		Assert.Equal(1430, _sideways.GlobalPosition.X);
+		Assert.InRange(_sideways.GlobalPosition.Y, 2080, 2280);
+		Assert.False(_sideways.GetNode<Node2D>("Light1").Visible);
 		Game.Hold("Game_Forward");
-		_game.Until(() => anten.InputMode != CharacterInputMode.Player, what: "the end of the chase");
+		_game.Until(() => _anten.InputMode != CharacterInputMode.Player, what: "the end of the chase");
 		Game.Release("Game_Forward");
-		Assert.True(anten.GlobalPosition.Y <= 1785);
+		Assert.True(_anten.GlobalPosition.Y <= 1785);
 		foreach (string line in new[] { "Oh", "Wow that was really", "off the rails" }) _game.Answer(line);
-		_game.Until(() => anten.InputMode == CharacterInputMode.Player, 10, "the stop sign");
-		Assert.Equal(-90, stopSign.RotationDegrees);
-		Assert.Equal(1404, barrier.GlobalPosition.X);
-		Assert.Equal(CharacterInputMode.ContinuousPathfind, teru.InputMode);
-		Assert.Same(anten, teru.PathingTarget);
+		_game.Until(() => _anten.InputMode == CharacterInputMode.Player, 10, "the stop sign");
+		Assert.Equal(-90, _stopSign.RotationDegrees);
+		Assert.Equal(1404, _barrier.GlobalPosition.X);
+		Assert.Equal(CharacterInputMode.ContinuousPathfind, _teru.InputMode);
+		Assert.Same(_anten, _teru.PathingTarget);
 		Assert.Equal(100, GameState.Instance.AntenState.GetHealth());
+	}
+
+	[Fact]
+	public void ATrainThatRunsAntenOverEndsTheChaseAtTheDeathScreen()
+	{
+		OpenChase();
+		_game.Answer("Phew!");
+		_game.Until(() => _anten.InputMode == CharacterInputMode.Player, what: "the chase");
+		_game.Until(() => _game.Scene.SceneFilePath == HazardTests.Death, 10, "the death screen");
+		Assert.Equal(0, GameState.Instance.AntenState.GetHealth());
+		_game.Frame(30);
+		Assert.Single(_game.Tree.Root.GetChildren().OfType<SwapSceneApi>());
+		Assert.Null(_game.Dialogue());
 	}
 }

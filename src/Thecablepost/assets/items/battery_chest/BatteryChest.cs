@@ -48,9 +48,9 @@ namespace Thecablepost.assets.items.battery_chest {
 					}
 				}
 
-				// Blocks re-triggering after the dialogue.
-				CanTrigger = false;
 				dialogue.Close();
+				// Re-arms the trigger after the dialogue, so a full inventory can be tried again.
+				CanTrigger = true;
 			}
 		}
 	}

@@ -284,6 +284,7 @@ namespace Thecablepost.assets.gui.hud.menu
                     _itemApplyToCharStatsText.AddText("Defence: " + defence);
                     _itemApplyToCharStatsText.Newline();
                     _itemApplyToCharStatsText.AddText("Luck: TODO");
+                    _itemApplyToCharStatsText.Newline();
 
                     _itemApplyToText.Newline();
                 }

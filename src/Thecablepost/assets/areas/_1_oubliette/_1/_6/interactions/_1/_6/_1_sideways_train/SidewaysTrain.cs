@@ -250,9 +250,11 @@ namespace Thecablepost.assets.areas._1_oubliette._1._6.interactions._1._6._1_sid
 				}
 
 				// Get hit by train logic
-				if (_anten.GlobalPosition.Y > _sidewaysTrain.GlobalPosition.Y - 25f)
+				if (_anten.GlobalPosition.Y > _sidewaysTrain.GlobalPosition.Y - 25f &&
+				    GameState.Instance.GetCharacterState(Characters.ANTEN).SubtractHealth(9999))
 				{
-					GameState.Instance.GetCharacterState(Characters.ANTEN).SubtractHealth(9999);
+					TheCablePostUtils.GoDeathScreen(this);
+					return;
 				}
 			}
 
