@@ -107,11 +107,9 @@ public class DialogueTests
 		Assert.Equal(CharacterInputMode.Locked, anten.InputMode);
 	}
 
-	[Fact]
-	public void AChestGivesItsItemIntoTheFirstFreeSlot()
+	/// <summary>The player facing a chest that holds an Imperfect cell, with Debug_Skip held.</summary>
+	private static BatteryChest OpenChest(Game game)
 	{
-		var game = new Game();
-		GameState.Instance.InventoryState.Slots[0] = ItemType.TestItem;
 		BatteryChest chest = null;
 		game.Open(root =>
 		{
@@ -121,6 +119,15 @@ public class DialogueTests
 			chest.Set("_sprite", Scenes.Add<AnimatedSprite2D>(chest, "Sprite"));
 		});
 		Game.Hold("Debug_Skip");
+		return chest;
+	}
+
+	[Fact]
+	public void AChestGivesItsItemIntoTheFirstFreeSlot()
+	{
+		var game = new Game();
+		GameState.Instance.InventoryState.Slots[0] = ItemType.TestItem;
+		BatteryChest chest = OpenChest(game);
 		game.Press("Game_Interact");
 		game.Answer("You got: Imperfect cell");
 		game.Until(() => game.Dialogue() == null);
@@ -133,15 +140,7 @@ public class DialogueTests
 	{
 		var game = new Game();
 		for (int i = 0; i < 10; i++) GameState.Instance.InventoryState.Slots[i] = ItemType.TestItem;
-		BatteryChest chest = null;
-		game.Open(root =>
-		{
-			PlayerBeside(root);
-			chest = Game.Area<BatteryChest>(root, "Chest", 20, 0, 32, 32);
-			chest.Set("_itemToGive", Variant.From(ItemType.HealingPotion));
-			chest.Set("_sprite", Scenes.Add<AnimatedSprite2D>(chest, "Sprite"));
-		});
-		Game.Hold("Debug_Skip");
+		BatteryChest chest = OpenChest(game);
 		game.Press("Game_Interact");
 		game.Answer("You got: Imperfect cell");
 		game.Answer("But your inventory was full");
