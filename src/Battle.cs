@@ -345,6 +345,11 @@ public partial class Battle : Node2D
 					myTeamCharacterHud.ChangeCharacter(myTeam.First().CharacterController.Character, true);
 				} else if(chosenMainOption == "EXAMINE") {
 					playerChoosingExamineOption = 0;
+					// With nothing to examine, the main menu stays open
+					if(examineOption1 == null) {
+						playerChoosingExamineOption = -1;
+						playerChoosingMainOption = true;
+					}
 				} else if(chosenMainOption == "RUN_AWAY") {
 					if(this.CanFlee) {
 						this.EmitSignal(SignalName.OnFlee);
@@ -691,6 +696,7 @@ public partial class Battle : Node2D
 				if(GameState.Instance.GetCharacterState(Characters.ANTEN).GetHealth() <= 0) {
 					TheCablePostUtils.GoDeathScreen(this);
 					lost = true;
+					break;
 				}
 			}
 		} else {

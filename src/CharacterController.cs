@@ -466,7 +466,7 @@ public partial class CharacterController : CharacterBody2D
 		{
 			walk_multiplayer *= 5.0f;
 		}
-		this.Velocity = Direction.Normalized() * this._currentMoveSpeed * walk_multiplayer;
+		this.Velocity = Direction.LimitLength() * this._currentMoveSpeed * walk_multiplayer;
 	}
 
 	private void InputManager(double delta)
@@ -508,7 +508,7 @@ public partial class CharacterController : CharacterBody2D
 					this.PathingTarget = null;
 				}
 				// Direction is kept nonzero so _Process keeps the last facing instead of resetting
-				// it.
+				// it; shrunk below length 1, it also slows the walker to a stop.
 				this.Direction *= 0.01f;
 			}
 			else

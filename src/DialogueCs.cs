@@ -216,6 +216,7 @@ public partial class DialogueCs : CanvasLayer
 			_nextLabel != null;
 		
 		int selected = 0;
+		Action pressedA = null, pressedB = null;
 		if (!string.IsNullOrEmpty(optionALabel))
 		{
 			
@@ -228,9 +229,8 @@ public partial class DialogueCs : CanvasLayer
 				_optionALabel.Text = "[center]> " + optionALabel + " <";
 				_optionA.Visible = true;
 				_optionA.Disabled = false;
-				// Each call adds another handler that is never removed; a handler from an earlier
-				// call writes only to that call's own captured variable.
-				_optionA.Pressed += () =>
+				// Each call adds a handler for its own captured variable and removes it once answered.
+				_optionA.Pressed += pressedA = () =>
 				{
 					GD.Print("[Dialogue CS] Pressed button A");
 					selected = 1;
@@ -243,7 +243,7 @@ public partial class DialogueCs : CanvasLayer
 			_optionBLabel.Text = "[center]" + optionBLabel;
 			_optionB.Visible = true;
 			_optionB.Disabled = false;
-			_optionB.Pressed += () =>
+			_optionB.Pressed += pressedB = () =>
 			{
 				GD.Print("[Dialogue CS] Pressed button B");
 				selected = 2;
@@ -260,6 +260,9 @@ public partial class DialogueCs : CanvasLayer
 		}
 
 		// achieve waits for selection, a confirmation with 2 labels or dialogue with next with either remaining button pressed
+		// A press made while the message typed, or during an earlier dialogue, is dropped here.
+		_selectedAaWithKeyboard = false;
+		_selectedBbWithKeyboard = false;
 		while (selected == 0)
 		{
 			if (_selectedAaWithKeyboard)
@@ -273,14 +276,15 @@ public partial class DialogueCs : CanvasLayer
 				selected = useSingleNextLabel ? 1 : 2;
 			}
 
-			// Flags are cleared on every pass so a press made before options were shown, or during
-			// an earlier dialogue, does not carry over past this check.
+			// Flags are cleared on every pass so a press is read once.
 			_selectedAaWithKeyboard = false;
 			_selectedBbWithKeyboard = false;
 			// Polls once per delay; the loop ends when a Pressed handler or a keyboard flag sets a
 			// nonzero choice.
 			await Task.Delay(1);
 		}
+		if (pressedA != null) _optionA.Pressed -= pressedA;
+		if (pressedB != null) _optionB.Pressed -= pressedB;
 
 		// VISUAL TWEAK RESET AFTER DIALOGUE
 		_img.GlobalPosition -= new Vector2(imgOffsetX, imgOffsetY);

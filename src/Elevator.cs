@@ -143,7 +143,7 @@ public partial class Elevator : Thecablepost.assets.common.interactable.Interact
         player.LookTo(Vector2.Down);
         
         // Set doors to closed state immediately (no animation)
-        SetDoorFrame(_spriteTextures.Length - 1);
+        SetDoorFrame(0);
         
         // Slight pause, like doors noticing your presence
         await TheCablePostUtils.Sleep(500);

@@ -15,7 +15,7 @@ public partial class FadeOutCanvas : Control
 
 	/// <summary>
 	/// Once FadeInIn is set above zero, the fade back starts after that many seconds and fires only
-	/// once, because FadeInIn is reset to -1.
+	/// once, because FadeInIn is reset to -1. The canvas frees itself once faded back.
 	/// </summary>
 	public override async void _Process(double delta)
 	{
@@ -26,6 +26,7 @@ public partial class FadeOutCanvas : Control
 				FadeInIn = -1;
 				_fadeInInCounter = 0;
 				await FadeIn(0.5f);
+				QueueFree();
 			}
 		}
 	}

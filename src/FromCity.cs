@@ -99,9 +99,9 @@ public partial class FromCity : Node
                     {
                         if (egg != null)
                         {
-                            // Simplifies to dropLengths[col] - 1, so the head always shows the
-                            // same egg character.
-                            int eggIndex = head - (head - dropLengths[col] + 1); 
+                            // The head row picks the egg character, so the falling head writes
+                            // the message bits down the column.
+                            int eggIndex = head % egg.Length; 
                             if (eggIndex >= 0 && eggIndex < egg.Length)
                                 grid[row][col] = egg[eggIndex];
                             else

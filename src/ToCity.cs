@@ -90,7 +90,7 @@ public partial class ToCity : Node
 						if (egg != null)
 						{
 							// For easter egg, row content is determined by position along the string
-							int eggIndex = head - (head - dropLengths[col] + 1);
+							int eggIndex = head % egg.Length;
 							if (eggIndex >= 0 && eggIndex < egg.Length)
 								grid[row][col] = egg[eggIndex];
 							else

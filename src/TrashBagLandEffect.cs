@@ -37,7 +37,7 @@ public partial class TrashBagLandEffect : Node2D
     public override void _Process(double delta)
     {
         Lifetime += delta;
-        // Fade to 0 alpha over 3 seconds, then dispose
+        // Fade to 0 alpha over 3 seconds, then free
         if (Lifetime <= 3)
         {
             // Alpha falls linearly with age, for example 1.5 seconds gives 0.5.
@@ -45,7 +45,7 @@ public partial class TrashBagLandEffect : Node2D
         }
         else
         {
-            Dispose();
+            QueueFree();
             return;
         }
         

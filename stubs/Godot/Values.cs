@@ -17,6 +17,7 @@ namespace Godot
 		public float LengthSquared() => X * X + Y * Y;
 		public Vector2 Normalized() { float l = Length(); return l == 0 ? Zero : new(X / l, Y / l); }
 		public float DistanceTo(Vector2 to) => (to - this).Length();
+		public Vector2 LimitLength(float length = 1f) { float l = Length(); return l > length ? this * (length / l) : this; }
 		public Vector2 Lerp(Vector2 to, float weight) => this + (to - this) * weight;
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.X + b.X, a.Y + b.Y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.X - b.X, a.Y - b.Y);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Godot;
 using Thecablepost.assets.areas._1_oubliette._1._7.battle;
 using Thecablepost.assets.common;
@@ -14,7 +15,7 @@ public class BattleTests
 	private Battle _battle;
 	private CharacterController _anten, _teru;
 
-	private void Open(bool canFlee = false)
+	private void Open(bool canFlee = false, bool examinable = true, bool twoMembers = false)
 	{
 		_game.Open(root =>
 		{
@@ -22,6 +23,7 @@ public class BattleTests
 			_teru = Game.Character(root, "Teru", Characters.TERU, 0, 0);
 			_battle = new Battle { Name = "Battle" };
 			_battle.Set("myTeamMember1", _anten);
+			if (twoMembers) _battle.Set("myTeamMember2", Game.Character(root, "AntenAgain", Characters.ANTEN, 40, 100));
 			_battle.Set("enemyTeamMember1", _teru);
 			_battle.Set("myTeamCharacterHud", MenuAndHudTests.Card(_battle, "Hud", Characters.ANTEN));
 			foreach (string name in new[] { "FightButtonBg", "ExamineButtonBg", "RunAwayButtonBg", "FightUiBg" })
@@ -40,7 +42,7 @@ public class BattleTests
 			}
 			var examine = new ExamineOption { Name = "Rubbish", Dialogue1 = "A pile of cables.", Dialogue2 = "Some still spark.", Dialogue3 = "" };
 			_battle.AddChild(examine);
-			_battle.Set("examineOption1", examine);
+			if (examinable) _battle.Set("examineOption1", examine);
 			_battle.Set("CanFlee", canFlee);
 			_battle.Set("swapScene", Scenes.Add<SwapScene>(_battle, "SwapScene"));
 			_battle.Set("swapScenePath", FleeScene);
@@ -177,6 +179,17 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void ExamineWithNothingToExamineKeepsTheMainMenu()
+	{
+		Open(examinable: false);
+		WaitForMainMenu();
+		Press("Game_Right", "Menu_Enter", "Menu_Enter");
+		WaitForMainMenu();
+		Assert.Equal(-1, _battle.playerChoosingExamineOption);
+		Assert.Contains("> Examine... <", Label("ExamineButtonTxt"));
+	}
+
+	[Fact]
 	public void RunningAwayIsRefusedWhenTheBattleForbidsIt()
 	{
 		Open();
@@ -202,10 +215,12 @@ public class BattleTests
 	[Fact]
 	public void AntenFallingTurnsToTheDeathScreen()
 	{
-		Open();
+		Open(twoMembers: true);
 		GameState.Instance.AntenState.SubtractHealth(95);
 		WaitForMainMenu();
-		Press("Menu_Enter", "Menu_Enter", "Menu_Enter");
+		Press("Menu_Enter", "Menu_Enter", "Menu_Enter", "Menu_Enter", "Menu_Enter");
+		_game.Until(() => _game.Tree.Root.GetChildren().OfType<SwapSceneApi>().Any(), what: "the swap");
+		Assert.Single(_game.Tree.Root.GetChildren().OfType<SwapSceneApi>());
 		_game.Until(() => _game.Scene.SceneFilePath == "res://assets/common/death/DeathScreen.tscn");
 		Assert.Equal(0, AntenHealth);
 	}

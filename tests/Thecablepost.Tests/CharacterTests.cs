@@ -136,6 +136,9 @@ public class CharacterTests
 		game.Until(() => teru.Position.DistanceTo(target.Position) <= 10);
 		target.Position = new Vector2(300, 100);
 		game.Until(() => teru.Position.DistanceTo(target.Position) <= 10);
+		game.Frame(5);
+		Assert.True(teru.Velocity.Length() < 1);
+		Assert.True(teru.Position.DistanceTo(target.Position) <= 10);
 		Assert.Equal(CharacterInputMode.ContinuousPathfind, teru.InputMode);
 	}
 

@@ -31,6 +31,7 @@ public class DialogueTests
 		Assert.Equal(2, second.Result);
 
 		Task<int> first = dialogue.RunDialogue(TheCablePostDialogueFrames.TeruDefault, "Teru", "Again", "Hi", "Yo");
+		game.Press("Menu_Enter");
 		game.Answer("Again");
 		game.Until(() => first.IsCompleted);
 		Assert.Equal(1, first.Result);

@@ -230,7 +230,7 @@ public class HazardTests
 		Assert.All(pylons, p => Assert.Equal(0, p.GlobalRotation));
 
 		sideways.Position = new Vector2(0, -300);
-		for (int i = 0; i < 600; i++) _game.Tree.ProcessFrame(0.25);
+		_game.Frame(120);
 		Assert.InRange(first.GlobalRotation, Mathf.Pi / 2, Mathf.Pi / 2 + 0.3);
 		Assert.True(first.GlobalPosition.X > 0);
 		Assert.InRange(pylons[1].GlobalRotation, -Mathf.Pi / 2 - 0.3, -Mathf.Pi / 2);

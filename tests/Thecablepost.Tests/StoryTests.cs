@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using Godot;
 using Thecablepost.assets.areas._1_oubliette._1._3.interactions._1._3._10_leaving_4;
 using Thecablepost.assets.areas._1_oubliette._1._3.interactions._1._3._9_leaving_3;
@@ -133,6 +134,10 @@ public class StoryTests
 		_game.Until(() => run.GlobalPosition.Y > 30, what: "the run down");
 		Assert.False(_teru.GetNode<AnimatedSprite2D>("AnimatedSprite2D").Visible);
 		_game.Until(() => run.GlobalPosition.Y < -30, what: "the run up");
+		_game.Until(() => _game.Tree.Root.GetChildren().OfType<SwapSceneApi>().Any(), what: "the swap");
+		Vector2 between = run.GlobalPosition;
+		Thread.Sleep(100);
+		Assert.Equal(between, run.GlobalPosition);
 		_game.Until(() => _game.Scene.SceneFilePath == below);
 	}
 
@@ -337,10 +342,13 @@ public class StoryTests
 		OpenChase();
 		_game.Answer("Phew!");
 		_game.Until(() => _anten.InputMode == CharacterInputMode.Player, what: "the chase");
+		_game.Until(() => _game.Tree.Root.GetChildren().OfType<SwapSceneApi>().Any(), 10, "the swap");
+		_game.Frame(5);
+		Assert.Single(_game.Tree.Root.GetChildren().OfType<SwapSceneApi>());
 		_game.Until(() => _game.Scene.SceneFilePath == HazardTests.Death, 10, "the death screen");
 		Assert.Equal(0, GameState.Instance.AntenState.GetHealth());
 		_game.Frame(30);
-		Assert.Single(_game.Tree.Root.GetChildren().OfType<SwapSceneApi>());
+		Assert.Empty(_game.Tree.Root.GetChildren().OfType<SwapSceneApi>());
 		Assert.Null(_game.Dialogue());
 	}
 }

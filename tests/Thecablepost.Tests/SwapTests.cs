@@ -136,11 +136,12 @@ public class SwapTests
 			return ride;
 		}));
 		CharacterController arriving = null;
+		Elevator b = null;
 		ResourceLoader.Register(city, new PackedScene(() =>
 		{
 			var root = new Node2D { Name = "City" };
 			arriving = Game.Character(root, "Anten", Characters.ANTEN, 500, 500);
-			Build(root, "B", 0);
+			b = Build(root, "B", 0);
 			return root;
 		}));
 		CharacterController anten = null;
@@ -170,6 +171,7 @@ public class SwapTests
 		game.Until(() => game.Scene.SceneFilePath == city, 15);
 
 		game.Until(() => arriving.GlobalPosition == new Vector2(0, -20), what: "the arrival inside");
+		Assert.Same(doors[0], b.GetNode<Sprite2D>("Doors").Texture);
 		game.Until(() => arriving.InputMode == CharacterInputMode.Player, what: "the walk out");
 		Assert.True(arriving.GlobalPosition.DistanceTo(new Vector2(0, 60)) <= 2);
 		Assert.Null(GameState.Instance.PendingElevatorId);

@@ -37,6 +37,7 @@ public partial class SwapSceneApi : Node2D
 				GD.Print("Swapping to scene: " + TargetScene.ResourceName);
 				GetTree().ChangeSceneToPacked(TargetScene);
 				_timeToSwap = false;
+				QueueFree();
 			}
 		}
 	}

@@ -23,8 +23,9 @@ public partial class CharacterHud : Control
         _playerProfilePic.Visible = false;
         _playerWindowTitle.Visible = true;
         _characterState = GameState.Instance.GetCharacterState(_character);
-        // Resetting the last health keeps a character switch from counting as a health change.
-        _lastHealth = _characterState.GetHealth();
+        // Resetting the last health keeps a character switch from counting as a health change,
+        // unless a pop-up asks for the card.
+        _lastHealth = popUp ? -1 : _characterState.GetHealth();
         if (popUp) { _timeSinceHealthChange = 0; }
     }
     

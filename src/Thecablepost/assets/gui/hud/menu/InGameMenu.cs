@@ -510,9 +510,9 @@ namespace Thecablepost.assets.gui.hud.menu
 
             // The view moves only when the selection goes past the visible window, and only as far
             // as needed to bring the selection back into view.
-            if (_scrollableWindowSelectedOption > _scrollableWindowLastLineScrolledTo + LinesInViewOnScrollableWindow)
+            if (_scrollableWindowSelectedOption >= _scrollableWindowLastLineScrolledTo + LinesInViewOnScrollableWindow)
             {
-                while(_scrollableWindowSelectedOption > _scrollableWindowLastLineScrolledTo + LinesInViewOnScrollableWindow)
+                while(_scrollableWindowSelectedOption >= _scrollableWindowLastLineScrolledTo + LinesInViewOnScrollableWindow)
                 {
                     _scrollableWindowLastLineScrolledTo++;
                 }

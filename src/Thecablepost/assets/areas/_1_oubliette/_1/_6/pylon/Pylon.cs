@@ -68,10 +68,10 @@ public partial class Pylon : Node2D
 		if (!_hit || _landed) {
 			return;
 		}
-		// Drifts 400 per second sideways. _yVel starts at -400 and grows by 6 per second, so the
+		// Drifts 400 per second sideways. _yVel starts at -400 and grows by 600 per second, so the
 		// pylon rises first and lands when back below its spawn Y.
 		GlobalPosition = new Vector2(GlobalPosition.X + (_directionRight ? 400 : -400) * (float)delta, GlobalPosition.Y + _yVel * (float)delta);
-		_yVel += 6f * (float)delta;
+		_yVel += 600f * (float)delta;
 
 		if (GlobalPosition.Y > _startY) {
 			_landed = true;

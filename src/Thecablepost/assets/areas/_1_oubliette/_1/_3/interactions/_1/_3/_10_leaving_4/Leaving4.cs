@@ -130,9 +130,9 @@ public partial class Leaving4 : InteractableCs
         // Keep this equal to the 1.2 px step used above, so the background legs keep the same 72
         // px swing and stay centred on the same spot.
         float teruPanicRunSpeed = 1.2f;
-        // The task is not awaited, so the scene swap below starts without waiting for the panic
-        // run to finish.
-        Task unawaitedTask = Task.Run(() => ContinueTeruPanicRun(teruPanicRunSpeed));
+        // The async void run is not awaited, so the scene swap below starts without waiting for the
+        // panic run to finish; its steps go on in later frames.
+        ContinueTeruPanicRun(teruPanicRunSpeed);
         // Swap the scene while panicking
         await swapScene.TriggerSwap();
     }
