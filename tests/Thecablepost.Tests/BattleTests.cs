@@ -219,8 +219,8 @@ public class BattleTests
 		GameState.Instance.AntenState.SubtractHealth(95);
 		WaitForMainMenu();
 		Press("Menu_Enter", "Menu_Enter", "Menu_Enter", "Menu_Enter", "Menu_Enter");
-		_game.Until(() => _game.Tree.Root.GetChildren().OfType<SwapSceneApi>().Any(), what: "the swap");
-		Assert.Single(_game.Tree.Root.GetChildren().OfType<SwapSceneApi>());
+		_game.Until(() => _game.Swaps().Any(), what: "the swap");
+		Assert.Single(_game.Swaps());
 		_game.Until(() => _game.Scene.SceneFilePath == "res://assets/common/death/DeathScreen.tscn");
 		Assert.Equal(0, AntenHealth);
 	}

@@ -125,6 +125,9 @@ public sealed class Game
 		return area;
 	}
 
+	/// <summary>The scene swaps that wait under the root.</summary>
+	public System.Collections.Generic.IEnumerable<SwapSceneApi> Swaps() => Tree.Root.GetChildren().OfType<SwapSceneApi>();
+
 	/// <summary>The open dialogue box, if any.</summary>
 	public DialogueCs Dialogue() => Tree.Nodes().OfType<DialogueCs>().LastOrDefault(d => !d.IsQueuedForDeletion());
 

@@ -134,7 +134,7 @@ public class StoryTests
 		_game.Until(() => run.GlobalPosition.Y > 30, what: "the run down");
 		Assert.False(_teru.GetNode<AnimatedSprite2D>("AnimatedSprite2D").Visible);
 		_game.Until(() => run.GlobalPosition.Y < -30, what: "the run up");
-		_game.Until(() => _game.Tree.Root.GetChildren().OfType<SwapSceneApi>().Any(), what: "the swap");
+		_game.Until(() => _game.Swaps().Any(), what: "the swap");
 		Vector2 between = run.GlobalPosition;
 		Thread.Sleep(100);
 		Assert.Equal(between, run.GlobalPosition);
@@ -342,13 +342,13 @@ public class StoryTests
 		OpenChase();
 		_game.Answer("Phew!");
 		_game.Until(() => _anten.InputMode == CharacterInputMode.Player, what: "the chase");
-		_game.Until(() => _game.Tree.Root.GetChildren().OfType<SwapSceneApi>().Any(), 10, "the swap");
+		_game.Until(() => _game.Swaps().Any(), 10, "the swap");
 		_game.Frame(5);
-		Assert.Single(_game.Tree.Root.GetChildren().OfType<SwapSceneApi>());
+		Assert.Single(_game.Swaps());
 		_game.Until(() => _game.Scene.SceneFilePath == HazardTests.Death, 10, "the death screen");
 		Assert.Equal(0, GameState.Instance.AntenState.GetHealth());
 		_game.Frame(30);
-		Assert.Empty(_game.Tree.Root.GetChildren().OfType<SwapSceneApi>());
+		Assert.Empty(_game.Swaps());
 		Assert.Null(_game.Dialogue());
 	}
 }
