@@ -357,8 +357,8 @@ public partial class Battle : Node2D
 						swapScene.TargetScenePath = swapScenePath;
 						await swapScene.TriggerSwap();
 					} else {
-						DialogueCsManager dialogue2 = new DialogueCsManager(this);
-						await dialogue2.RunDialogue(
+						DialogueCsManager dialogue = new DialogueCsManager(this);
+						await dialogue.RunDialogue(
 							TheCablePostDialogueFrames.Empty,
 							"",
 							"You cannot run away from this battle",
@@ -369,7 +369,7 @@ public partial class Battle : Node2D
 							0,
 							0
 						);
-						dialogue2.Close();
+						dialogue.Close();
 						// The main menu is shown again, so refusing to flee costs no turn.
 						this.playerChoosingMainOption = true;
 					}

@@ -461,12 +461,12 @@ public partial class CharacterController : CharacterBody2D
 
 	private void Movement()
 	{
-		float walk_multiplayer = 1.0f;
+		float walkMultiplier = 1.0f;
 		if(Input.GetActionStrength("Debug_Skip") > 0)
 		{
-			walk_multiplayer *= 5.0f;
+			walkMultiplier *= 5.0f;
 		}
-		this.Velocity = Direction.LimitLength() * this._currentMoveSpeed * walk_multiplayer;
+		this.Velocity = Direction.LimitLength() * this._currentMoveSpeed * walkMultiplier;
 	}
 
 	private void InputManager(double delta)

@@ -18,11 +18,11 @@ public partial class City1_2 : Node
 	
 	public override void _Process(double delta)
 	{
-		float distX = _player.GlobalPosition.DistanceTo(_zoomTriggerMarker.GlobalPosition);
+		float distance = _player.GlobalPosition.DistanceTo(_zoomTriggerMarker.GlobalPosition);
 
 		// Full 2D distance, not just X. Ratio is 0 at or beyond _zoomStartDistance and 1 on the
 		// marker; e.g. 50 of 200 gives 0.75, so zoom 1.75.
-		float zoomRatio = Mathf.Clamp(1f - (distX / _zoomStartDistance), 0f, 1f);
+		float zoomRatio = Mathf.Clamp(1f - (distance / _zoomStartDistance), 0f, 1f);
 
 		float zoom = Mathf.Lerp(_defaultZoom, _zoomedInZoom, zoomRatio);
 		_camera2D.Zoom = new Vector2(zoom, zoom);

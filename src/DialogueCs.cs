@@ -36,8 +36,8 @@ public partial class DialogueCs : CanvasLayer
 	/// does not pick an option at once.
 	/// </summary>
 	private bool _enterLast = true;
-	private bool _selectedAaWithKeyboard = false;
-	private bool _selectedBbWithKeyboard = false;
+	private bool _selectedAWithKeyboard = false;
+	private bool _selectedBWithKeyboard = false;
 
 	// Called when the node enters the scene tree for the first time.
 	public override void _Ready()
@@ -93,17 +93,17 @@ public partial class DialogueCs : CanvasLayer
 		}
 
 		// react only on the frame an input is first pressed
-		var leftright = Input.GetActionStrength("Game_Left") > 0;
+		var left = Input.GetActionStrength("Game_Left") > 0;
 		// Edge detection: an action counts only on the frame it goes from released to pressed, so
 		// holding an arrow toggles the selection once instead of every frame.
-		var leftleftlast = leftright && _leftLast;
-		var rightright = Input.GetActionStrength("Game_Right") > 0;
-		var rightrightlast = rightright && _rightLast;
+		var leftHeld = left && _leftLast;
+		var right = Input.GetActionStrength("Game_Right") > 0;
+		var rightHeld = right && _rightLast;
 		var enter = Input.GetActionStrength("Menu_Enter") > 0;
-		var enterenterlast = enter && _enterLast;
+		var enterHeld = enter && _enterLast;
 
 		// Conversation Options Arrow Indicator
-		if (!string.IsNullOrEmpty(_optionBLabel.Text) && (leftright && !leftleftlast || rightright && !rightrightlast))
+		if (!string.IsNullOrEmpty(_optionBLabel.Text) && (left && !leftHeld || right && !rightHeld))
 		{
 			// Solution to react correctly to Left and Right inputs as to not ignore during different frames of button presses
 			if (_optionALabel.Text.StartsWith("[center]>"))
@@ -122,22 +122,22 @@ public partial class DialogueCs : CanvasLayer
 		}
 
 		// Update Selected Conversatoin Option on Enter Key
-		if (enter && !enterenterlast)
+		if (enter && !enterHeld)
 		{
 			// With no A arrow, Enter sets the B flag; in single "next" mode the wait loop maps
 			// that to 1.
 			if (_optionALabel.Text.StartsWith("[center]>"))
 			{
-				_selectedAaWithKeyboard = true;
+				_selectedAWithKeyboard = true;
 			}
 			else
 			{
-				_selectedBbWithKeyboard = true;
+				_selectedBWithKeyboard = true;
 			}
 		}
 			
-		_leftLast = leftright;
-		_rightLast = rightright;
+		_leftLast = left;
+		_rightLast = right;
 		_enterLast = enter;
 	}
 
@@ -261,15 +261,15 @@ public partial class DialogueCs : CanvasLayer
 
 		// achieve waits for selection, a confirmation with 2 labels or dialogue with next with either remaining button pressed
 		// A press made while the message typed, or during an earlier dialogue, is dropped here.
-		_selectedAaWithKeyboard = false;
-		_selectedBbWithKeyboard = false;
+		_selectedAWithKeyboard = false;
+		_selectedBWithKeyboard = false;
 		while (selected == 0)
 		{
-			if (_selectedAaWithKeyboard)
+			if (_selectedAWithKeyboard)
 			{
 				selected = 1;
 			}
-			if (_selectedBbWithKeyboard)
+			if (_selectedBWithKeyboard)
 			{
 				// In single "next" mode option B is never shown, so any keyboard confirmation
 				// means the one "next" answer, returned as 1.
@@ -277,8 +277,8 @@ public partial class DialogueCs : CanvasLayer
 			}
 
 			// Flags are cleared on every pass so a press is read once.
-			_selectedAaWithKeyboard = false;
-			_selectedBbWithKeyboard = false;
+			_selectedAWithKeyboard = false;
+			_selectedBWithKeyboard = false;
 			// Polls once per delay; the loop ends when a Pressed handler or a keyboard flag sets a
 			// nonzero choice.
 			await Task.Delay(1);

@@ -51,13 +51,13 @@ public partial class Elevator : Thecablepost.assets.common.interactable.Interact
             return;
         }
         
-        CharacterController charac = ProcessInteractable();
-        if (charac is not null)
+        CharacterController player = ProcessInteractable();
+        if (player is not null)
         {
             
             // Not awaited; _isAnimating is set synchronously at the start of HandleEnterElevator,
             // so later frames already skip.
-            HandleEnterElevator(charac);
+            HandleEnterElevator(player);
 
         }
     }
@@ -203,9 +203,9 @@ public partial class Elevator : Thecablepost.assets.common.interactable.Interact
         Godot.Collections.Array<Node> children = GetTree().CurrentScene.GetChildren(includeInternal: false);
         foreach (var child in children)
         {
-            if (child is CharacterController charac)
+            if (child is CharacterController character)
             {
-                return charac;
+                return character;
             }
         }
         

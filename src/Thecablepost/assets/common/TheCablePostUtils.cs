@@ -49,20 +49,20 @@ public static class TheCablePostUtils
     {
 		GameState.Instance.PreviousScenePath = nodeInCurrentScene.GetTree().CurrentScene.SceneFilePath;
     
-        SwapSceneApi ss = new SwapSceneApi();
-        ss.TargetScene = targetScene;
-        nodeInCurrentScene.GetTree().Root.AddChild(ss);
+        SwapSceneApi swapSceneApi = new SwapSceneApi();
+        swapSceneApi.TargetScene = targetScene;
+        nodeInCurrentScene.GetTree().Root.AddChild(swapSceneApi);
         // Not awaited, so this returns before the fade and swap finish.
-        var _ = ss.TriggerSwap();
+        var _ = swapSceneApi.TriggerSwap();
     }
 	public static void SwapScene(Node nodeInCurrentScene, string targetScenePath)
     {
 		GameState.Instance.PreviousScenePath = nodeInCurrentScene.GetTree().CurrentScene.SceneFilePath;
 
-        SwapSceneApi ss = new SwapSceneApi();
-        ss.TargetScenePath = targetScenePath;
-        nodeInCurrentScene.GetTree().Root.AddChild(ss);
-        var _ = ss.TriggerSwap();
+        SwapSceneApi swapSceneApi = new SwapSceneApi();
+        swapSceneApi.TargetScenePath = targetScenePath;
+        nodeInCurrentScene.GetTree().Root.AddChild(swapSceneApi);
+        var _ = swapSceneApi.TriggerSwap();
     }
 
 	public static void GoDeathScreen(Node nodeInCurrentScene) {

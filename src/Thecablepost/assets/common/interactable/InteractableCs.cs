@@ -59,15 +59,15 @@ public abstract partial class InteractableCs : Area2D
 		var tree = GetTree();
 		// Only direct children of the current scene are checked; deeper characters are never
 		// found.
-		var c = tree.CurrentScene.GetChildren();
-		foreach (var element in c)
+		var children = tree.CurrentScene.GetChildren();
+		foreach (var child in children)
 		{
-			if (!(element is CharacterController c2)) { continue; }
-			if (c2.InputMode != CharacterInputMode.Player && c2.InputMode != CharacterInputMode.PlayerLeftRight) { continue; }
-			if (!OverlapsBody(element)) { continue; }
-			if (!(BypassLookingAtCheck || AutomaticTrigger) && !c2.LookingAtNode(this)) { continue; }
+			if (!(child is CharacterController character)) { continue; }
+			if (character.InputMode != CharacterInputMode.Player && character.InputMode != CharacterInputMode.PlayerLeftRight) { continue; }
+			if (!OverlapsBody(child)) { continue; }
+			if (!(BypassLookingAtCheck || AutomaticTrigger) && !character.LookingAtNode(this)) { continue; }
 
-			return c2;
+			return character;
 		}
 
 		return null;
