@@ -177,14 +177,12 @@ public partial class Battle : Node2D
 
 	public int enemyTeamFightingBack = -1;
 
-	#nullable disable
 	private bool _upLast = false;
 	private bool _downLast = false;
 	private bool _leftLast = false;
 	private bool _rightLast = false;
 	private bool _enterLast = false;
 	private bool _backLast = false;
-	#nullable enable
 	
 	private bool readyForNextTick = false;
 
@@ -607,7 +605,7 @@ public partial class Battle : Node2D
 						// The item's own OnUse decides whether it is used up. If so, the slot is
 						// cleared to null.
 						if(result.Consumed) {
-							GameState.Instance.InventoryState.Slots[chosenItemToUse] = default(ItemType?);
+							GameState.Instance.InventoryState.Slots[chosenItemToUse] = null;
 						}
 
 					}
@@ -627,7 +625,7 @@ public partial class Battle : Node2D
 			}
 
 			// The list draws every inventory slot. The chosen one is wrapped in > and < markers.
-			string txt = "[center]" + "\n";
+			string txt = "[center]\n";
 			for(int i = 0; i < GameState.Instance.InventoryState.Slots.Length; i++) {
 				if(i == chosenItemToUse) {
 					txt += "> ";

@@ -144,7 +144,7 @@ public partial class CharacterController : CharacterBody2D
 					
 					CharacterController character_controller = 
 						(node != this && node is CharacterController character && character.CanSwapTo) 
-						? node as CharacterController 
+						? character 
 						: null;
 
 					// Candidates must be swappable and within 200 px. The first one found wins and
@@ -379,7 +379,7 @@ public partial class CharacterController : CharacterBody2D
 	public void LegacyPathfindTo(Node2D target, int timeout, int radius)
 	{
 		// A bit ugly i know, since i want to make the call to PathfindTo without await
-		var _ = PathfindTo(target, timeout, radius, false, false);
+		_ = PathfindTo(target, timeout, radius, false, false);
 	}
 
 	// Use with await to wait for pathfinding to finish

@@ -28,12 +28,8 @@ public partial class City1_2 : Node
 		_camera2D.Zoom = new Vector2(zoom, zoom);
 
 		Vector2 defaultPosition = new Vector2(_defaultX, Mathf.Clamp(_player.GlobalPosition.Y, _minY, _maxY));
-		{
 		// At ratio 0 the camera keeps fixed X with clamped player Y; at 1 it sits exactly on the
 		// zoomed marker.
-		var target = defaultPosition.Lerp(_zoomedPositionMarker.GlobalPosition, zoomRatio);
-		_camera2D.GlobalPosition = target;
-                
-		}
+		_camera2D.GlobalPosition = defaultPosition.Lerp(_zoomedPositionMarker.GlobalPosition, zoomRatio);
 	}
 }

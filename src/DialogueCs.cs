@@ -2,6 +2,7 @@ using Godot;
 using System.Linq;
 using System;
 using System.Threading.Tasks;
+using Thecablepost.assets.common;
 
 public partial class DialogueCs : CanvasLayer
 {
@@ -22,7 +23,7 @@ public partial class DialogueCs : CanvasLayer
 	// optional single "next" prompt
 	[Export] RichTextLabel _nextLabel;
 	
-	private Godot.Texture2D[] _frames = Array.Empty<Godot.Texture2D>();
+	private Texture2D[] _frames = Array.Empty<Texture2D>();
 	private int _frameIndex = 0;
 	private double _frameDelay = 0.5;
 	private double _timeOnFrame = 0;
@@ -195,7 +196,7 @@ public partial class DialogueCs : CanvasLayer
 			if (Input.GetActionStrength("Debug_Skip") == 0)
 			{
 				// Holding Debug_Skip removes the per-character wait but still plays the blips.
-				await Thecablepost.assets.common.TheCablePostUtils.Sleep(charDelay);
+				await TheCablePostUtils.Sleep(charDelay);
 			}
 			_messageLabel.Text += c;
 
@@ -206,7 +207,7 @@ public partial class DialogueCs : CanvasLayer
 			}
 		}
 		
-		await Thecablepost.assets.common.TheCablePostUtils.Sleep(delayBeforeButtons);
+		await TheCablePostUtils.Sleep(delayBeforeButtons);
 
 		// if we got here, we were in a conversation where we either want one or two options
 		bool useSingleNextLabel =

@@ -4,7 +4,7 @@ using Thecablepost.assets.characters;
 using Thecablepost.assets.common;
 using Thecablepost.assets.common.interactable;
 
-public partial class Elevator : Thecablepost.assets.common.interactable.InteractableCs
+public partial class Elevator : InteractableCs
 {
     [Export]
     public string ElevatorId = "";
@@ -97,9 +97,7 @@ public partial class Elevator : Thecablepost.assets.common.interactable.Interact
 
         _isAnimating = true;
         
-        // Unused after this point: the exit sequence in the target elevator always restores input
-        // to Player instead.
-        CharacterInputMode originalInputMode = player.InputMode;
+        // The exit sequence in the target elevator restores input to Player.
         player.InputMode = CharacterInputMode.Locked;
         
         // Open doors

@@ -425,8 +425,6 @@ namespace Godot
 
 namespace Godot.Collections
 {
-	public class Array : List<Variant> { }
-
 	public class Array<T> : List<T>
 	{
 		public Array() { }
@@ -442,10 +440,4 @@ namespace Godot.Collections
 			}
 		}
 	}
-}
-
-namespace Godot.NativeInterop
-{
-	/// <summary>Present so that its using compiles; the stand-in has no native side.</summary>
-	public static class NativeFuncs { }
 }

@@ -28,4 +28,4 @@ public record struct ItemUseResult
             Message = message
         };
     }
-};
+}

@@ -1,5 +1,4 @@
 using Godot;
-using Godot.NativeInterop;
 
 namespace Thecablepost.assets.common;
 

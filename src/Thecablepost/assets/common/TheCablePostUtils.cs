@@ -21,7 +21,7 @@ public static class TheCablePostUtils
 		}
 	}
 
-    public static Double MapRange(Double value, Double oldMin, Double oldMax, Double newMin, Double newMax)
+    public static double MapRange(double value, double oldMin, double oldMax, double newMin, double newMax)
     {
         // Linear mapping without clamping: 5 in 0..10 maps to 150 in 100..200, and 15 maps to 250.
         // Equal oldMin and oldMax divide by zero.
@@ -53,7 +53,7 @@ public static class TheCablePostUtils
         swapSceneApi.TargetScene = targetScene;
         nodeInCurrentScene.GetTree().Root.AddChild(swapSceneApi);
         // Not awaited, so this returns before the fade and swap finish.
-        var _ = swapSceneApi.TriggerSwap();
+        _ = swapSceneApi.TriggerSwap();
     }
 	public static void SwapScene(Node nodeInCurrentScene, string targetScenePath)
     {
@@ -62,7 +62,7 @@ public static class TheCablePostUtils
         SwapSceneApi swapSceneApi = new SwapSceneApi();
         swapSceneApi.TargetScenePath = targetScenePath;
         nodeInCurrentScene.GetTree().Root.AddChild(swapSceneApi);
-        var _ = swapSceneApi.TriggerSwap();
+        _ = swapSceneApi.TriggerSwap();
     }
 
 	public static void GoDeathScreen(Node nodeInCurrentScene) {

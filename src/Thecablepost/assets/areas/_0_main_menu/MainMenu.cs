@@ -226,7 +226,7 @@ public partial class MainMenu : Node2D
 
                 new List<(string, Func<bool>)>
                 {
-                    ("Slot 1 [" + GameState.GetSave(1).LastSaveDisplayName + "]", () => (LoadGame(1))),
+                    ("Slot 1 [" + GameState.GetSave(1).LastSaveDisplayName + "]", () => LoadGame(1)),
                     ("Slot 2 [" + GameState.GetSave(2).LastSaveDisplayName + "]", () => LoadGame(2)),
                     ("Slot 3 [" + GameState.GetSave(3).LastSaveDisplayName + "]", () => LoadGame(3)),
                     ("Back", () => SetMenu(MainMenuScreen.MainMenu))

@@ -7,9 +7,9 @@ namespace Thecablepost.assets.gui.save_screen;
 
 public partial class SaveScreen : CanvasLayer
 {
-    public Func<Boolean> OnClose = null;
+    public Func<bool> OnClose = null;
 
-    [Export] private Godot.Control _control;
+    [Export] private Control _control;
     [Export] private RichTextLabel _text;
     [Export] private AnimatedSprite2D _book;
 

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Godot;
-using Godot.Collections;
 using Thecablepost.assets.common;
-using Array = Godot.Collections.Array;
 
 namespace Thecablepost.assets.gui.hud.menu
 {

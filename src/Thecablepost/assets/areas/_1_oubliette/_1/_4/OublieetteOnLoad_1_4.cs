@@ -82,7 +82,7 @@ public partial class OublieetteOnLoad_1_4 : Node2D
                         GetParent().AddChild(trashBagEffect);
                         // Position is set after AddChild because GlobalPosition depends on the
                         // parent's transform.
-                        trashBagEffect.GlobalPosition = new Vector2(_anten.GlobalPosition.X, _anten.GlobalPosition.Y);
+                        trashBagEffect.GlobalPosition = _anten.GlobalPosition;
                     }
                 }
                 else

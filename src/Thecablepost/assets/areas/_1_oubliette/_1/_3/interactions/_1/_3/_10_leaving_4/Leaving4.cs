@@ -173,6 +173,6 @@ public partial class Leaving4 : InteractableCs
                 await TheCablePostUtils.Sleep(1);
                 teruRunAnimatedSprite2D.GlobalPosition += new Vector2(0, teruPanicRunSpeed);
             }
-        } catch (System.Exception e){}
+        } catch (System.Exception){}
     }
 }

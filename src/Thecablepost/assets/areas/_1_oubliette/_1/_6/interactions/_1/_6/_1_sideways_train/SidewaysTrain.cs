@@ -75,7 +75,7 @@ namespace Thecablepost.assets.areas._1_oubliette._1._6.interactions._1._6._1_sid
 			CanTrigger = false;
 			// Not awaited, so the music keeps dropping 0.5 dB every 2 ms tick while the cutscene
 			// goes on; from 0 dB that is about 158 steps to pass -79 dB.
-			var fadeOutMusicTask = FadeOutMusic();
+			_ = FadeOutMusic();
 			_hud.Show = false;
 			_train1.GlobalPosition = new Vector2(0, 0);
 			_train1.Speed = 0f;
