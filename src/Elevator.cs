@@ -136,7 +136,7 @@ public partial class Elevator : InteractableCs
         // Teleport player to inside position
         player.GlobalPosition = _insideMarker.GlobalPosition;
         // Locked again because input from the previous scene does not carry a lock through the
-        // swap in the shown code.
+        // swap.
         player.InputMode = CharacterInputMode.Locked;
         player.LookTo(Vector2.Down);
         

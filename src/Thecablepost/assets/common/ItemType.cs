@@ -3,7 +3,7 @@ using Godot;
 namespace Thecablepost.assets.common
 {
     /// <summary>
-    /// Identifies item kinds; names starting with Test appear to be test entries.
+    /// Identifies item kinds; names starting with Test are test entries.
     /// </summary>
     public enum ItemType {
         TestItem,

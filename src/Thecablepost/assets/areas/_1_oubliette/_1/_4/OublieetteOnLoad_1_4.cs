@@ -1,4 +1,5 @@
 using Godot;
+using Thecablepost.assets.characters;
 using Thecablepost.assets.common;
 
 namespace Thecablepost.assets.areas._1_oubliette._1._4;
@@ -38,7 +39,7 @@ public partial class OublieetteOnLoad_1_4 : Node2D
                 {
                     _anten.LookAt(_weyland);
                 }
-                _anten.InputMode = characters.CharacterInputMode.Player;
+                _anten.InputMode = CharacterInputMode.Player;
             }
             // Cleared right away so the next load of this area plays the fall again unless a save
             // point sets them anew.
@@ -71,7 +72,7 @@ public partial class OublieetteOnLoad_1_4 : Node2D
             // 16 effects are not repeated.
             if (_sceneTime >= _totalFallTime)
             {
-                _anten.InputMode = characters.CharacterInputMode.Player;
+                _anten.InputMode = CharacterInputMode.Player;
 
                 if (_trashBagEffect != null)
                 {

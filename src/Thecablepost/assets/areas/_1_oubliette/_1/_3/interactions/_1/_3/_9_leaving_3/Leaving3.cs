@@ -1,6 +1,7 @@
 using Godot;
 using System;
 using System.Threading.Tasks;
+using Thecablepost.assets.characters;
 using Thecablepost.assets.common;
 using Thecablepost.assets.common.interactable;
 using Thecablepost.assets.gui.dialogueCs;
@@ -58,6 +59,6 @@ public partial class Leaving3 : InteractableCs
             "");
         dialogue.Close();
         // Control returns to the player only after the dialogue closes.
-        player.InputMode = characters.CharacterInputMode.Player;
+        player.InputMode = CharacterInputMode.Player;
     }
 }
